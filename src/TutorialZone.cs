@@ -1,0 +1,19 @@
+using UnityEngine;
+
+namespace TheRebirthKnight
+{
+    public class TutorialZone : MonoBehaviour
+    {
+        [SerializeField] private TutorialZoneType _zoneType;
+        bool setTrigger = true;
+
+        private void OnTriggerEnter(Collider other)
+        {
+            if (!other.TryGetComponent(out PlayerController player)) return;
+            if (!setTrigger) return;
+            // A Fences zone fires only once, while other zone types fire on every entry.
+            if (_zoneType == TutorialZoneType.Fences) setTrigger = false;
+            TutorialManager.Instance?.OnPlayerEnteredZone(_zoneType);
+        }
+    }
+}
