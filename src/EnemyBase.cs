@@ -178,7 +178,7 @@ namespace TheRebirthKnight
 			// Once acquired, the target is kept without the FOV and sight checks used to acquire
 			// it, until it is beyond _detectionRange.
 			if (dist > _detectionRange)   { LoseTarget(); return; }
-			bool canAttack = EnemyEventBus.RequestCombatSlot(this, _target.position).allowed;
+			bool canAttack = EnemyEventBus.RequestCombatSlot(this, _target.position).atSlot;
 
 			// Within _stats.attackRange it always attacks. Between that and a wider
 			// AttackTriggerRange override it attacks only if the event bus grants a combat slot,

@@ -1,0 +1,9 @@
+namespace TheRebirthKnight
+{
+    public enum CardField
+    {
+        Shop,
+        Chest,
+        RandomSlot
+    }
+}

@@ -1,0 +1,10 @@
+namespace TheRebirthKnight
+{
+    public enum CardRarity
+    {
+        Common,
+        Rare,
+        Epic,
+        Legendary
+    }
+}

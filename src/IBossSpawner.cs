@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace TheRebirthKnight
+{
+    public interface IBossSpawner
+    {
+        void RegisterMinionSpawn(GameObject minion);
+    }
+}

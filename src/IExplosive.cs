@@ -1,0 +1,7 @@
+namespace TheRebirthKnight
+{
+    public interface IExplosive
+    {
+        void Explode();
+    }
+}

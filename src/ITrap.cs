@@ -1,0 +1,6 @@
+namespace TheRebirthKnight
+{
+    public interface ITrap
+    {
+    }
+}

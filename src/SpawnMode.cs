@@ -1,0 +1,8 @@
+namespace TheRebirthKnight
+{
+    public enum SpawnMode
+    {
+        Point,
+        Zone
+    }
+}

@@ -1,0 +1,13 @@
+namespace TheRebirthKnight
+{
+    public enum TutorialZoneType
+    {
+        Movement,
+        Jump,
+        KillEnemy,
+        Trap,
+        Chest,
+        Teleport,
+        Fences
+    }
+}
