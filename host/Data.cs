@@ -4,7 +4,7 @@ using UnityEngine.Audio;
 namespace TheRebirthKnight.Host
 {
     /// <summary>The data assets a project would hold (ScriptableObjects with plain values) and the shared mixer.</summary>
-    public static class Data
+    public static partial class Data
     {
         static AudioMixer _mixer;
 

@@ -10,13 +10,31 @@ namespace TheRebirthKnight.Host
         public const string Tutorial = "LV_Tutorial";
         public static readonly string[] Levels = { "LV_01", "LV_02", "LV_03", "LV_04", "LV_05", "LV_06", "LV_07", "LV_08", "LV_09", "LV_10" };
 
+        public const string Dungeon = "LV_Skeletons_Dungeon";
+        public const string Gameplay = "LV_01_Gameplay";
+        public const string EndGame = "LV_EndGame";
+        public const string History = "LV_History_01";
+        public const string Rehab = "LV_Rehab";
+
+        /// <summary>Layers the scripts name, and the ground layer of the player's ground check.</summary>
+        public const int GroundLayer = 8, EnemyLayer = 9, PlayerLayer = 10;
+
         public static void Register()
         {
             Data.Reset();
+            LayerMask.SetLayerName(GroundLayer, "Ground");
+            LayerMask.SetLayerName(EnemyLayer, "Enemy");
+            LayerMask.SetLayerName(PlayerLayer, "Player");
             Engine.RegisterScene(Boot, BuildBoot);
             Engine.RegisterScene(Menu, BuildMenu);
             Engine.RegisterScene(Tutorial, () => { });
-            foreach (string level in Levels) Engine.RegisterScene(level, () => { });
+            foreach (string level in Levels) Engine.RegisterScene(level, () => { BuildEnvironment(); BuildGameplay(level); });
+            Engine.RegisterScene(Dungeon, BuildEnvironment);
+            Engine.RegisterScene(Gameplay, () => BuildGameplay(Levels[0]));
+            RegisterMore();
         }
+
+        /// <summary>Scenes added by other parts of the host (end of run, history, rehab, tutorial).</summary>
+        static partial void RegisterMore();
     }
 }
