@@ -76,7 +76,7 @@ namespace TheRebirthKnight.Host
                     case "screen": return Screen();
                     case "where":
                     {
-                        GameObject go = Engine.LiveObjects.FirstOrDefault(g => g.name == a[1]);
+                        GameObject go = Engine.LiveObjects.Where(g => g.name == a[1]).Skip(a.Length > 2 ? int.Parse(a[2]) - 1 : 0).FirstOrDefault();
                         return go == null ? "no " + a[1] : a[1] + ": " + go.transform.position;
                     }
                     case "sounds": return Sounds();
@@ -136,8 +136,11 @@ namespace TheRebirthKnight.Host
                 foreach (TMP_Text t in go.GetComponents<TMP_Text>())
                     if (t.enabled && !string.IsNullOrEmpty(t.text)) sb.Append('\n').Append(go.name).Append(": ").Append(t.text);
                 foreach (Image img in go.GetComponents<Image>())
-                    if (img.enabled && img.type == Image.Type.Filled)
+                    if (img.enabled && img.type == Image.Type.Filled && img.color.a >= 0.01f)
                         sb.Append('\n').Append(go.name).Append(": fill ").Append(img.fillAmount.ToString("0.00", CultureInfo.InvariantCulture));
+                foreach (LineRenderer line in go.GetComponents<LineRenderer>())
+                    if (line.enabled && line.positionCount > 1)
+                        sb.Append('\n').Append(go.name).Append(": line ").Append(line.GetPosition(0)).Append(" - ").Append(line.GetPosition(line.positionCount - 1));
             }
             return sb.ToString();
         }

@@ -93,6 +93,7 @@ namespace TheRebirthKnight
 
             _lockOverlay?.SetActive(true);
             button.interactable = true;
+            button.onClick.AddListener(OnClick);
         }
 
         public void SetSlotIndex(int index)

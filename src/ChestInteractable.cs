@@ -144,6 +144,7 @@ namespace TheRebirthKnight
             _isOpened = true;
             ShowInteractHint(false);
 
+            EventChest.RaiseChestOpened();
             EventChest.RaisePlaySFX(_openSound);
             StartCoroutine(HideHighlightWithDelay());
             

@@ -71,8 +71,9 @@ namespace TheRebirthKnight
             _characterData = data;
 
             List<CardUpgradeSO> validCards = new();
-            // Asset names of the cards kept so far; a replacement never repeats one of them.
+            // Asset names of every offered card and of the replacements; a replacement never repeats one of them.
             HashSet<string> usedIds = new();
+            foreach (CardUpgradeSO offered in cards) if (offered != null) usedIds.Add(offered.name);
 
             for (int i = 0; i < cards.Count; i++)
             {

@@ -120,6 +120,8 @@ namespace TheRebirthKnight
             StartCoroutine(NextLevelSequence());
         }
 
+        public void StartGame() => StartCoroutine(StartGameSequence());
+
         public void StartNextLevel()
         {
             SceneManager.LoadScene(_historyScene);

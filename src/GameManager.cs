@@ -104,7 +104,8 @@ namespace TheRebirthKnight
         public void OnMainMenuButton()
         {
             // Time.timeScale is global and carries into the next scene, so it is reset before
-            // loading.
+            // loading, and the "pause" focus TogglePause requested is released with it.
+            UIFocusService.Release("pause");
             Time.timeScale = 1;
             SceneManager.LoadScene("LV_MainMenu");
         }

@@ -32,6 +32,7 @@ namespace TheRebirthKnight
 
         private void Start()
         {
+            _audioManager = AudioManager.Instance;
             StartCoroutine(PlayStartSequence());
         }
 

@@ -49,7 +49,9 @@ namespace TheRebirthKnight
           for (int i = 0; i < 3; i++)
             randomCopy[i] = _randomSlots[i];
 
-          return new ShopOffer(static1, static2, randomCopy);
+          ShopOffer offer = new ShopOffer(static1, static2, randomCopy);
+          EventShop.RaiseOfferGenerated(offer);
+          return offer;
         }
 
         // Перегенерация одного рандомного слота

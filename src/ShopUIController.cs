@@ -163,6 +163,8 @@ namespace TheRebirthKnight
 
         private void HandleCardApplied(CardUpgradeSO card, CardField field, CharacterRuntimeData data)
         {
+            // A bought static card spends coins without a coins event, so the label follows here.
+            if (field == CardField.Shop && _data != null) UpdateCoinsText(_data.coins);
             // Нас интересуют только случайные карты (слоты)
             if (field != CardField.RandomSlot) return;
 

@@ -134,6 +134,8 @@ namespace TheRebirthKnight
         {
             if (_isRetreating) return;
             if (_target == null) return;
+            // A target inside the retreat threshold sends the archer back through Chase, which retreats.
+            if ((transform.position - _target.position).sqrMagnitude < _retreatThresholdSqr) { Chase(); return; }
 
             _ai.isStopped = true;
             FaceTarget();

@@ -389,8 +389,8 @@ namespace TheRebirthKnight
 
                 // The integer Random.Range excludes its upper bound, so every index is valid.
                 var prefab = _summonPrefabs[UnityEngine.Random.Range(0, _summonPrefabs.Length)];
-                // Each summoned minion faces the boss.
-                LeanPool.Spawn(prefab, spawnPos, Quaternion.LookRotation(-dir));
+                // Each summoned minion faces the boss and is handed to the registrar.
+                _minionRegistrar?.RegisterMinionSpawn(LeanPool.Spawn(prefab, spawnPos, Quaternion.LookRotation(-dir)));
             }
         }
 

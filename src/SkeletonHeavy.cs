@@ -255,8 +255,9 @@ namespace TheRebirthKnight
             string aoeAnim = AnimAoe;
             PlayAnim(aoeAnim, 0f);
             float aoeLen = GetAnimLength(aoeAnim);
-            // Spike waves start after one full slam clip and run on their own. _isAttacking can
-            // clear while rings are still spawning.
+            // The slam hit and the spike waves start after one full slam clip and run on their
+            // own. _isAttacking can clear while rings are still spawning.
+            StartCoroutine(HitAfterDelay(aoeLen, true));
             StartCoroutine(SpikeWavesAfterDelay(aoeLen));
 
             bool aoeDone = false;

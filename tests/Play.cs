@@ -14,6 +14,7 @@ namespace TheRebirthKnight.Tests
         {
             dataPath ??= Path.Combine(Path.GetTempPath(), "rebirth-tests", Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("REBIRTH_DATA_PATH", dataPath);
+            UIFocusService.ReleaseAll();
             var host = new GameHost();
             host.Start();
             return host;

@@ -13,6 +13,7 @@ namespace TheRebirthKnight.Host
             Kit.Text("Title", canvas, "The Rebirth Knight");
             Button play = Kit.Button("Play_Button", canvas, "Играть");
             Button settings = Kit.Button("Settings_Button", canvas, "Настройки");
+            Kit.Button("Rehab_Button", canvas, "Реабилитация").onClick.AddListener(() => GameBootstrap.Instance?.StartGame());
             Kit.Button("Exit_Button", canvas, "Выход");
 
             CanvasGroup prompt = Kit.Panel("NewGamePrompt", canvas, active: false);
@@ -24,6 +25,7 @@ namespace TheRebirthKnight.Host
 
             var panel = BuildSettingsPanel(canvas);
             settings.onClick.AddListener(panel.Open);
+            BuildMenuMusic();
         }
 
         static SettingsPanelController BuildSettingsPanel(Transform canvas)

@@ -27,7 +27,7 @@ namespace TheRebirthKnight.Host
             LayerMask.SetLayerName(PlayerLayer, "Player");
             Engine.RegisterScene(Boot, BuildBoot);
             Engine.RegisterScene(Menu, BuildMenu);
-            Engine.RegisterScene(Tutorial, () => { });
+            Engine.RegisterScene(Tutorial, BuildTutorial);
             foreach (string level in Levels) Engine.RegisterScene(level, () => { BuildEnvironment(); BuildGameplay(level); });
             Engine.RegisterScene(Dungeon, BuildEnvironment);
             Engine.RegisterScene(Gameplay, () => BuildGameplay(Levels[0]));

@@ -55,6 +55,7 @@ namespace UnityEngine
             ActiveScene = null; _building = null; _fixedAccumulator = 0f;
             Time.time = Time.unscaledTime = 0f; Time.timeScale = 1f; Time.frameCount = 0;
             Application.quitRequested = false;
+            Input.Reset();
         }
 
         public static void Frame()

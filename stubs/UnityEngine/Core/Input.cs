@@ -20,6 +20,8 @@ namespace UnityEngine
         /// <summary>Host side: the key goes down (or up) at the start of the next frame.</summary>
         public static void SetKey(KeyCode key, bool down) => _pending.Add((key, down));
 
+        internal static void Reset() { _held.Clear(); _down.Clear(); _up.Clear(); _pending.Clear(); }
+
         internal static void BeginFrame()
         {
             _down.Clear(); _up.Clear();

@@ -1,0 +1,19 @@
+using UnityEngine;
+
+namespace TheRebirthKnight.Host
+{
+    public static partial class Scenes
+    {
+        /// <summary>Rehab, loaded over the menu: the player rig and HUD, and the controller that resets to the first hero.</summary>
+        static void BuildRehab()
+        {
+            BuildEnvironment();
+            var lv = new Level { Name = Rehab };
+            BuildPlayer(lv);
+            BuildHud(lv);
+            var rehab = Kit.Add<RehabController>("RehabController");
+            Kit.Set(rehab, "_player", lv.Player != null ? lv.Player.GetComponent<PlayerController>() : null);
+            Kit.Set(rehab, "_playerSpawn", Kit.Obj("PlayerSpawn", null, new Vector3(0f, 0f, -30f)).transform);
+        }
+    }
+}
