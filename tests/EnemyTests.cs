@@ -18,17 +18,18 @@ namespace TheRebirthKnight.Tests
             return h;
         }
 
+        static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0f, v.z);
         static EnemyBase Enemy(string name) => Play.Find<EnemyBase>(name);
         static CharacterRuntimeData Hero => PlayerManager.Instance.Current;
         static float Life => Hero.currentHealth + Hero.currentArmor;
         static Vector3 PlayerAt => PlayerController.Instance.transform.position;
-        static float Dist(Component a) => Vector3.Distance(a.transform.position.WithY(0f), PlayerAt.WithY(0f));
+        static float Dist(Component a) => Vector3.Distance(Flat(a.transform.position), Flat(PlayerAt));
         static int Live(string name) => Engine.LiveObjects.Count(g => g.name == name);
 
         // Turns the view to (x, z) and walks there at 5 m/s, as typed commands.
         static void Go(GameHost h, float x, float z)
         {
-            float d = Vector3.Distance(PlayerAt.WithY(0f), new Vector3(x, 0f, z));
+            float d = Vector3.Distance(Flat(PlayerAt), new Vector3(x, 0f, z));
             h.Execute(Invariant($"aim {x} 1.6 {z}"));
             h.Execute(Invariant($"key W {d / 5f}"));
         }
