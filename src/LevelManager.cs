@@ -357,7 +357,7 @@ namespace TheRebirthKnight
             _bossMinions.Clear();
             LeanPool.Despawn(_bossPrefab, 0);
             _bossIsDead = true;
-            CompleteLevel();
+            StartCoroutine(CompleteLevel());
         }
 
         /// <summary>

@@ -14,14 +14,15 @@ namespace TheRebirthKnight.Host
         /// <summary>
         /// The level's flow: LevelManager with this level's LevelSO (next = the next level, after LV_10 the menu), three
         /// ground and two elevated spawn points, a ground and an elevated spawn zone (each with a patrol zone), the arena
-        /// trigger at z 22 with two raised gates behind it (they drop on entry), the chest and boss spawn points, the
-        /// boss prefab, the WaveHUD on the HUD canvas and the teleport at the exit (0, 0, 80).
+        /// trigger at z 22 with two raised gates behind it (they drop on entry), the chest (the chest part's, at the
+        /// arena's price) and boss spawn points, the boss prefab, the WaveHUD on the HUD canvas and the teleport at the
+        /// exit (0, 0, 80). "Traps" (lv.Shared["TrapsParent"]) is made here if the traps part, built later, has none yet.
         /// </summary>
         static partial void BuildLevelFlow(Level lv)
         {
             int n = System.Array.IndexOf(Levels, lv.Name) + 1;
-            GameObject light = Shared(lv, "SkeletonLightPrefab"), heavy = Shared(lv, "SkeletonHeavyPrefab"), archer = Shared(lv, "SkeletonArcherPrefab"), boss;
-            GameObject chest = Shared(lv, "ChestPrefab");
+            GameObject light = Shared(lv, "SkeletonLightPrefab"), heavy = Shared(lv, "SkeletonHeavyPrefab"), archer = Shared(lv, "SkeletonArcherPrefab"),
+                chest = Shared(lv, "ChestPrefab"), boss;
             using (Engine.Assets())
             {
                 boss = BossPrefab(lv, light);
