@@ -190,9 +190,9 @@ namespace TheRebirthKnight.Tests
             host.Frames(2);
             Assert.DoesNotContain("BeamRenderer_Line", host.Execute("screen"));
 
-            host.Execute("aim 41 3 -16");
+            host.Execute("aim 24 2 -38");
             host.Frames(1);
-            Transform sign = Play.Find<BillboardUI>().transform;
+            Transform sign = Play.Find<BillboardUI>("Merchant_UI").transform;
             Vector3 away = (sign.position - Camera.main.transform.position).normalized;
             Assert.True(Vector3.Dot(sign.forward, away) > 0.999f);
         }

@@ -23,7 +23,9 @@ namespace TheRebirthKnight.Host
                 slotCard = CardPrefab("Slot", CardField.RandomSlot, "Взять");
             }
             lv.Shared["ChestPrefab"] = chest;
-            LeanPool.Spawn(chest, ChestPosition, Quaternion.identity).name = "Chest";
+            GameObject placed = LeanPool.Spawn(chest, ChestPosition, Quaternion.identity);
+            placed.name = "Chest";
+            lv.Shared["Chest"] = placed;
             // A few coins on the way from the start to the chest.
             if (lv.Shared.TryGetValue("CoinPickupPrefab", out object coin))
                 for (int i = 0; i < 5; i++)
@@ -47,7 +49,7 @@ namespace TheRebirthKnight.Host
             Kit.Set(shopUI, "_cardStaticViewPrefab", shopCard);
             Kit.Set(shopUI, "_cardViewPrefab", slotCard);
 
-            BuildMerchant();
+            lv.Shared["Merchant"] = BuildMerchant();
         }
 
         static RuntimeAnimatorController Controller(params (string name, float length)[] states)
@@ -121,7 +123,7 @@ namespace TheRebirthKnight.Host
             return cv;
         }
 
-        static void BuildMerchant()
+        static MerchantAI BuildMerchant()
         {
             var ai = Kit.Add<MerchantAI>("Merchant", null, MerchantStart);
             GameObject go = ai.gameObject;
@@ -148,6 +150,7 @@ namespace TheRebirthKnight.Host
             Kit.Set(ai, "_animator", go.GetComponent<Animator>());
             Kit.Set(ai, "_objectMerchant", go);
             Kit.Set(ai, "_footstepClips", new[] { Kit.Clip("Merchant_Step1", 0.3f), Kit.Clip("Merchant_Step2", 0.3f) });
+            return ai;
         }
     }
 }

@@ -50,22 +50,10 @@ namespace TheRebirthKnight.Host
             Kit.Set(beam, "_to", pylonB);
             Kit.Set(beam, "_color", new Color(0.5f, 0.8f, 1f, 1f));
 
-            // World-space UI of the chest/shop part (the chest's hint, the merchant's bubble) faces the camera; with none, a sign does.
-            bool billboards = false;
+            // World-space UI of the chest/shop part (the chest's hint, the merchant's bubble) faces the camera.
             foreach (string key in new[] { "ChestPrefab", "Chest", "Merchant" })
                 if (lv.Shared.TryGetValue(key, out object owner) && (owner as GameObject ?? (owner as Component)?.gameObject) is GameObject go)
-                    foreach (Canvas c in go.GetComponentsInChildren<Canvas>(true))
-                    {
-                        c.gameObject.AddComponent<BillboardUI>();
-                        billboards |= key != "ChestPrefab";
-                    }
-            if (!billboards)
-            {
-                Transform sign = Kit.Canvas("Sign_Canvas", root);
-                sign.localPosition = new Vector3(41f, 3f, -16f);
-                Kit.Text("Sign_Text", sign, "Лаборатория звука");
-                sign.gameObject.AddComponent<BillboardUI>();
-            }
+                    foreach (Canvas c in go.GetComponentsInChildren<Canvas>(true)) c.gameObject.AddComponent<BillboardUI>();
 
             BuildEnemyPaths(lv, root);
 
