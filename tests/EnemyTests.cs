@@ -142,9 +142,9 @@ namespace TheRebirthKnight.Tests
             Go(h, 0f, -14f);
             Assert.True(Until(h, () => h.Line("coinsText") == "coinsText: 15", 3f));
 
+            Go(h, 0f, -44f); // past the dropped loot
             PlayerController.Instance.TakeDamage(40f); // armor 25 → 0, health 100 → 85
             int sounds = h.Log.Count(l => l.StartsWith("[PlayPickupSound]"));
-            Go(h, 0f, -44f);
             Go(h, 4f, -48f);
             Assert.True(Until(h, () => Hero.currentHealth == 100f, 2f));
             Go(h, 12f, -48f);

@@ -7,9 +7,9 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
     public delegate void TweenCallback<in T>(T value);
-    public enum Ease { Linear, InCubic, InOutSine, OutBack, OutCubic, OutExpo, OutQuad }
+    public enum Ease { InCubic, InOutSine, OutBack, OutCubic, OutExpo, OutQuad }
     public enum PathType { Linear, CatmullRom }
-    public enum PathMode { Ignore, Full3D, TopDown2D, Sidescroller2D }
+    public enum PathMode { Full3D }
 
     public abstract class Tween
     {

@@ -25,12 +25,9 @@ namespace Pathfinding
     /// </summary>
     public class FollowerEntity : MonoBehaviour, IAstarAI
     {
-        const float PushFade = 10f, LinkReach = 0.5f, LinkHeight = 1f;
+        const float PushFade = 10f, LinkReach = 0.5f, LinkHeight = 1f, EndReachedDistance = 0.2f, RotationSpeed = 600f;
 
         public float maxSpeed { get; set; } = 5f;
-        public float endReachedDistance = 0.2f;
-        public float rotationSpeed = 600f;
-        public bool updateRotation = true;
         public bool isStopped { get; set; }
         public Vector3 destination { get; set; } = Infinity;
         Vector3 _velocity, _push;
@@ -49,7 +46,7 @@ namespace Pathfinding
         }
         bool HasDestination => !float.IsInfinity(destination.x);
         public float remainingDistance => HasDestination ? Flat(destination - transform.position).magnitude : float.PositiveInfinity;
-        public bool reachedDestination => HasDestination && remainingDistance <= endReachedDistance;
+        public bool reachedDestination => HasDestination && remainingDistance <= EndReachedDistance;
 
         public void SearchPath() { } // the straight path is always current
         public void Teleport(Vector3 newPosition, bool clearPath = true)
@@ -86,8 +83,8 @@ namespace Pathfinding
             }
             transform.position = next;
             _velocity = (next - pos) / dt;
-            if (updateRotation && step.sqrMagnitude > 1e-8f)
-                transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(step), rotationSpeed * dt);
+            if (step.sqrMagnitude > 1e-8f)
+                transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(step), RotationSpeed * dt);
             if (step.sqrMagnitude > 0f) TryEnterLink(pos, next, dt);
         }
 

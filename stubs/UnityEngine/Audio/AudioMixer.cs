@@ -12,7 +12,7 @@ namespace UnityEngine.Audio
         /// <summary>For the host: adds a group to this mixer.</summary>
         public AudioMixerGroup AddGroup(string name)
         {
-            var g = new AudioMixerGroup { name = name, audioMixer = this };
+            var g = new AudioMixerGroup { name = name };
             _groups.Add(g);
             return g;
         }
@@ -23,8 +23,5 @@ namespace UnityEngine.Audio
         public AudioMixerGroup[] FindMatchingGroups(string subPath) => _groups.Where(g => g.name.Contains(subPath)).ToArray();
     }
 
-    public class AudioMixerGroup : Object
-    {
-        public AudioMixer audioMixer { get; internal set; }
-    }
+    public class AudioMixerGroup : Object { }
 }

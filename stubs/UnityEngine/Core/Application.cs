@@ -25,7 +25,7 @@ namespace UnityEngine
         public static void Quit() { quitRequested = true; }
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
     public static class Cursor
     {
@@ -33,7 +33,7 @@ namespace UnityEngine
         public static bool visible { get; set; } = true;
     }
 
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
+    public enum FullScreenMode { FullScreenWindow, Windowed }
 
     public struct Resolution
     {
@@ -64,7 +64,6 @@ namespace UnityEngine
     public static class QualitySettings
     {
         public static int vSyncCount { get; set; } = 1;
-        public static int qualityLevel { get; private set; }
-        public static void SetQualityLevel(int index) { qualityLevel = index; }
+        public static void SetQualityLevel(int index) { }
     }
 }

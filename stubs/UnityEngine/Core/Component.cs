@@ -12,7 +12,6 @@ namespace UnityEngine
 
         public GameObject gameObject => _gameObject;
         public Transform transform => _gameObject.transform;
-        public string tag { get => _gameObject.tag; set => _gameObject.tag = value; }
         public bool CompareTag(string t) => _gameObject.CompareTag(t);
         /// <summary>True while the component's object is in a running scene, active and not destroyed.</summary>
         internal bool IsLive => !_destroyed && _gameObject != null && _gameObject.IsLive;

@@ -10,9 +10,6 @@ namespace UnityEngine
     public sealed class WaitForSeconds : YieldInstruction { internal readonly float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
     public sealed class WaitForSecondsRealtime : YieldInstruction { internal readonly float seconds; public WaitForSecondsRealtime(float time) { seconds = time; } }
     public sealed class WaitUntil : YieldInstruction { internal readonly Func<bool> predicate; public WaitUntil(Func<bool> predicate) { this.predicate = predicate; } }
-    public sealed class WaitWhile : YieldInstruction { internal readonly Func<bool> predicate; public WaitWhile(Func<bool> predicate) { this.predicate = predicate; } }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public class AsyncOperation : YieldInstruction
     {
@@ -41,7 +38,6 @@ namespace UnityEngine
                 case WaitForSeconds _: return Time.time >= _until;
                 case WaitForSecondsRealtime _: return Time.unscaledTime >= _until;
                 case WaitUntil w: return w.predicate();
-                case WaitWhile w: return !w.predicate();
                 case Coroutine c: return c.done;
                 case AsyncOperation op: return op.isDone;
                 default: return true;

@@ -56,6 +56,7 @@ namespace UnityEngine
             Time.time = Time.unscaledTime = 0f; Time.timeScale = 1f; Time.frameCount = 0;
             Application.quitRequested = false;
             Input.Reset();
+            Random.Reset();
         }
 
         public static void Frame()

@@ -17,7 +17,6 @@ namespace UnityEngine
             get => this is Component c && c._gameObject != null ? c._gameObject.name : _name ?? "";
             set { if (this is Component c && c._gameObject != null) c._gameObject.name = value; else _name = value; }
         }
-        public int GetInstanceID() => _id;
         public override string ToString() => name + " (" + GetType().Name + ")";
 
         static bool IsNull(Object o) => ReferenceEquals(o, null) || o._destroyed;
@@ -59,5 +58,5 @@ namespace UnityEngine
             => (T)Cloner.Clone(original, null, position, rotation);
     }
 
-    public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsSortMode { None }
 }

@@ -9,7 +9,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; internal set; }
         public static float time { get; internal set; }
         public static float unscaledTime { get; internal set; }
-        public static float fixedDeltaTime => FrameLength;
         public static int frameCount { get; internal set; }
     }
 }

@@ -3,7 +3,10 @@ namespace UnityEngine
 {
     public static class Random
     {
-        static readonly System.Random rng = new System.Random();
+        static System.Random rng = new System.Random(0);
+
+        /// <summary>The engine starts from the same seed on every run, so a run of typed commands repeats itself.</summary>
+        internal static void Reset() { rng = new System.Random(0); }
 
         // Uniform in [0, 1], both ends included.
         static float Unit() => rng.Next(0x1000001) / (float)0x1000000;

@@ -4,17 +4,15 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum ForceMode { Force, Acceleration, Impulse }
 
     public class Collision
     {
         internal Collision(Collider other)
         {
-            collider = other;
             Rigidbody b = other.Body;
             gameObject = b != null ? b.gameObject : other.gameObject;
         }
-        public Collider collider { get; }
         public GameObject gameObject { get; }
     }
 
@@ -22,7 +20,6 @@ namespace UnityEngine
     {
         const float Eps = 1e-3f;
         public float mass = 1f;
-        public bool useGravity = true;
         public bool isKinematic;
         public Vector3 linearVelocity;
         public Vector3 angularVelocity;
@@ -35,13 +32,13 @@ namespace UnityEngine
             if (isKinematic) return;
             if (mode == ForceMode.Force) _force += force;
             else if (mode == ForceMode.Acceleration) _accel += force;
-            else linearVelocity += mode == ForceMode.Impulse ? force / mass : force;
+            else linearVelocity += force / mass;
         }
 
         /// <summary>One fixed step: velocity from gravity and forces, then a move axis by axis that stops at solid colliders.</summary>
         internal void Step(float dt, List<Collider> live)
         {
-            if (useGravity) linearVelocity += Physics.gravity * dt;
+            linearVelocity += Physics.gravity * dt;
             linearVelocity += (_force / mass + _accel) * dt;
             _force = _accel = Vector3.zero;
             if (angularVelocity.sqrMagnitude > 0f)

@@ -35,8 +35,7 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        internal readonly Shader _shader;
-        public Material(Shader shader) { _shader = shader; }
+        public Material(Shader shader) { }
     }
 
     public class Shader : Object
@@ -46,12 +45,11 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        internal readonly int _width, _height, _depth;
-        public RenderTexture(int width, int height, int depth) { _width = width; _height = height; _depth = depth; }
+        public RenderTexture(int width, int height, int depth) { }
     }
 }
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { Off, On }
 }

@@ -28,7 +28,6 @@ namespace UnityEngine.SceneManagement
         }
         public static AsyncOperation UnloadSceneAsync(string sceneName) => Engine.QueueUnload(sceneName);
         public static Scene GetSceneByName(string name) => new Scene(Engine.LoadedScene(name));
-        public static Scene GetActiveScene() => new Scene(Engine.ActiveScene);
         public static bool SetActiveScene(Scene scene)
         {
             if (!scene.isLoaded) return false;

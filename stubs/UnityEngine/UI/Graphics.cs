@@ -10,9 +10,9 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-        public enum OriginHorizontal { Left, Right }
+        public enum Type { Simple, Filled }
+        public enum FillMethod { Horizontal, Radial360 }
+        public enum OriginHorizontal { Left }
 
         float _fillAmount = 1f;
         public Sprite sprite { get; set; }

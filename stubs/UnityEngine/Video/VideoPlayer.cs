@@ -3,8 +3,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Video
 {
-    public enum VideoAudioOutputMode { None, AudioSource, Direct }
-    public enum VideoRenderMode { CameraFarPlane, CameraNearPlane, RenderTexture, MaterialOverride, APIOnly }
+    public enum VideoAudioOutputMode { Direct }
+    public enum VideoRenderMode { RenderTexture }
 
     public class VideoClip : Object
     {
