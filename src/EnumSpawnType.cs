@@ -6,7 +6,6 @@ namespace TheRebirthKnight
     public enum EnumSpawnType
     {
         Ground,
-        Elevated,
-        Boss
+        Elevated
     }
 }
