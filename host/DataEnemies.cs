@@ -27,5 +27,8 @@ namespace TheRebirthKnight.Host
         public static EnemyStatsSO SkeletonHeavyStats() => Enemy("SkeletonHeavy", 150f, 20f, 2f, 2.5f, 3f, 200, 15);
         public static EnemyStatsSO SkeletonArcherStats() => Enemy("SkeletonArcher", 50f, 8f, 11.5f, 3f, 2f, 120, 8);
         public static EnemyStatsSO SkeletonSniperStats() => Enemy("SkeletonSniper", 40f, 25f, 22f, 3f, 3f, 150, 10);
+        public static EnemyStatsSO SkeletonBossStats() => Enemy("SkeletonBoss", 200f, 8f, 14f, 1.5f, 2.5f, 1000, 50);
+        /// <summary>The tutorial's light skeleton: its kill is worth the first hero's heir threshold, so the trap's kill passes to the heir.</summary>
+        public static EnemyStatsSO TutorialSkeletonStats() => Enemy("SkeletonLight", 60f, 10f, 3f, 3f, 1.5f, 300, 5);
     }
 }

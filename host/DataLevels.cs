@@ -2,11 +2,9 @@ using UnityEngine;
 
 namespace TheRebirthKnight.Host
 {
-    /// <summary>Level data: each level's LevelSO (short waves, music sets, next scene) and the boss's stats.</summary>
+    /// <summary>Level data: each level's LevelSO (short waves, music sets, next scene).</summary>
     public static partial class Data
     {
-        public static EnemyStatsSO SkeletonBossStats() => Enemy("SkeletonBoss", 200f, 8f, 14f, 1.5f, 2.5f, 1000, 50);
-
         public static WaveEnemyGroup Group(string name, EnumSpawnType type, SpawnMode mode, int count, GameObject prefab)
             => new WaveEnemyGroup { nameEnemy = name, zoneType = type, spawnMode = mode, count = count, enemyPrefabs = new[] { prefab } };
 

@@ -119,6 +119,7 @@ namespace TheRebirthKnight
 
             UpgradeSystem.ClearHistory();
             ShopSystem.ClearHistory();
+            ChestSystem.ClearHistory();
         }
 
         public void HandleDeath()

@@ -34,12 +34,6 @@ namespace TheRebirthKnight.Tests
             h.Execute(Invariant($"key W {d / 5f}"));
         }
 
-        static bool Until(GameHost h, Func<bool> done, float seconds)
-        {
-            for (float t = 0f; t < seconds && !done(); t += 0.1f) h.Wait(0.1f);
-            return done();
-        }
-
         [Fact]
         public void EnemySeesThePlayerTakesAnInnerSlotAndPatrolsItsRouteOtherwise()
         {
@@ -48,10 +42,10 @@ namespace TheRebirthKnight.Tests
             Vector3 a = new Vector3(-18f, 0f, -6f), b = new Vector3(-12f, 0f, -6f);
             guard.Init(new[] { a, b });
             Go(h, -16f, -30f);
-            Assert.True(Until(h, () => Play.Find<PlayerSurroundManager>().IsAtCombatSlot(light), 15f));
+            Assert.True(h.Until(() => Play.Find<PlayerSurroundManager>().IsAtCombatSlot(light), 15f));
             Assert.InRange(Dist(light), 1.8f, 3.2f);
-            Assert.True(Until(h, () => Vector3.Distance(guard.transform.position, b) < 0.6f, 5f));
-            Assert.True(Until(h, () => Vector3.Distance(guard.transform.position, a) < 0.6f, 5f));
+            Assert.True(h.Until(() => Vector3.Distance(guard.transform.position, b) < 0.6f, 5f));
+            Assert.True(h.Until(() => Vector3.Distance(guard.transform.position, a) < 0.6f, 5f));
         }
 
         [Fact]
@@ -60,7 +54,7 @@ namespace TheRebirthKnight.Tests
             GameHost h = Level();
             EnemyBase light = Enemy("SkeletonLight_1");
             Go(h, -16f, -30f);
-            Assert.True(Until(h, () => Life < 125f, 20f)); // the combo hurts
+            Assert.True(h.Until(() => Life < 125f, 20f)); // the combo hurts
             light.TakeDamage(40f); // 20 of 60 left: below 35 %, the shield goes up
             light.TakeDamage(10f);
             Assert.EndsWith("hp 20 → 16", h.Log.Last(l => l.StartsWith("[EnemyBase] SkeletonLight_1: dmg=3.99")));
@@ -71,14 +65,14 @@ namespace TheRebirthKnight.Tests
         {
             GameHost h = Level();
             Go(h, 0f, -26f);
-            Assert.True(Until(h, () => Dist(Enemy("SkeletonHeavy_1")) < 2f, 15f)); // the dash ends 1 m short
-            Assert.True(Until(h, () => Life <= 105f, 2f)); // strike: 20
+            Assert.True(h.Until(() => Dist(Enemy("SkeletonHeavy_1")) < 2f, 15f)); // the dash ends 1 m short
+            Assert.True(h.Until(() => Life <= 105f, 2f)); // strike: 20
             float z = PlayerAt.z;
-            Assert.True(Until(h, () => Life <= 75f, 3f)); // slam: 20 × 1.5, and a push away
+            Assert.True(h.Until(() => Life <= 75f, 3f)); // slam: 20 × 1.5, and a push away
             h.Wait(0.5f);
             Assert.True(PlayerAt.z < z - 0.5f);
             Assert.Equal(3, Live("WarningsBone(Clone)"));
-            Assert.True(Until(h, () => Live("BoneWallCircle(Clone)") == 3, 1f));
+            Assert.True(h.Until(() => Live("BoneWallCircle(Clone)") == 3, 1f));
         }
 
         [Fact]
@@ -86,13 +80,13 @@ namespace TheRebirthKnight.Tests
         {
             GameHost h = Level();
             Go(h, 16f, -32f);
-            Assert.True(Until(h, () => Life < 125f, 15f));
+            Assert.True(h.Until(() => Life < 125f, 15f));
             h.Wait(3f);
             Assert.True(Life <= 101f); // a volley: 3 arrows of 8 within 3 s
-            Assert.True(Until(h, () => h.Line("hpText") != "hpText: 100 / 100", 5f));
+            Assert.True(h.Until(() => h.Line("hpText") != "hpText: 100 / 100", 5f));
             EnemyBase archer = Enemy("SkeletonArcher_1");
             Go(h, archer.transform.position.x, archer.transform.position.z - 4f);
-            Assert.True(Until(h, () => Dist(archer) > 8f, 6f)); // too close: it retreats
+            Assert.True(h.Until(() => Dist(archer) > 8f, 6f)); // too close: it retreats
         }
 
         [Fact]
@@ -103,14 +97,14 @@ namespace TheRebirthKnight.Tests
             var line = sniper.GetComponent<LineRenderer>();
             Go(h, 0f, -43f); Go(h, 34f, -43f); Go(h, 34f, -20f);
             h.Execute("aim 22 1.6 -2");
-            Assert.True(Until(h, () => line.enabled, 12f));
+            Assert.True(h.Until(() => line.enabled, 12f));
             h.Wait(2.3f); // aims 2.5 s at the player's body
             Assert.True(line.enabled && Life == 125f);
             Assert.InRange(Vector3.Distance(line.GetPosition(1), PlayerAt + Vector3.up), 0f, 0.2f);
-            Assert.True(Until(h, () => !line.enabled, 0.5f));
-            Assert.True(Until(h, () => Life == 100f, 1f)); // the bolt: 25
+            Assert.True(h.Until(() => !line.enabled, 0.5f));
+            Assert.True(h.Until(() => Life == 100f, 1f)); // the bolt: 25
             Go(h, 28f, -4f);
-            Assert.True(Until(h, () => Dist(sniper) > 12f, 5f));
+            Assert.True(h.Until(() => Dist(sniper) > 12f, 5f));
         }
 
         [Fact]
@@ -127,7 +121,7 @@ namespace TheRebirthKnight.Tests
             Assert.Equal("scoreText: Score: 100", h.Line("scoreText"));
             Assert.True(Live("Soul(Clone)") > 0);
             Assert.Contains(Engine.LiveObjects, g => g.name == "CoinPickup(Clone)" && Vector3.Distance(g.transform.position, at) < 3f);
-            Assert.True(Until(h, () => Live("Soul(Clone)") == 0, 3f));
+            Assert.True(h.Until(() => Live("Soul(Clone)") == 0, 3f));
             h.Wait(1f);
             Assert.Equal(1, died);
             Assert.Equal(100, Hero.score);
@@ -140,18 +134,18 @@ namespace TheRebirthKnight.Tests
             Enemy("SkeletonHeavy_1").TakeDamage(999f); // drops a coin worth its 15
             h.Wait(1f);
             Go(h, 0f, -14f);
-            Assert.True(Until(h, () => h.Line("coinsText") == "coinsText: 15", 3f));
+            Assert.True(h.Until(() => h.Line("coinsText") == "coinsText: 15", 3f));
 
             Go(h, 0f, -44f); // past the dropped loot
             PlayerController.Instance.TakeDamage(40f); // armor 25 → 0, health 100 → 85
             int sounds = h.Log.Count(l => l.StartsWith("[PlayPickupSound]"));
             Go(h, 4f, -48f);
-            Assert.True(Until(h, () => Hero.currentHealth == 100f, 2f));
+            Assert.True(h.Until(() => Hero.currentHealth == 100f, 2f));
             Go(h, 12f, -48f);
-            Assert.True(Until(h, () => Hero.currentArmor == 10f, 2f));
+            Assert.True(h.Until(() => Hero.currentArmor == 10f, 2f));
             int reserve = Math.Min(PlayerController.Instance.GetComponentInChildren<Crossbow>().ReserveAmmo + 15, 30);
             Go(h, 20f, -48f);
-            Assert.True(Until(h, () => h.Line("ammoText") == $"ammoText: 5 / {reserve}", 2f));
+            Assert.True(h.Until(() => h.Line("ammoText") == $"ammoText: 5 / {reserve}", 2f));
             Assert.Contains("[PlayPickupSound]: ArmorPickupSound", h.Log);
             Assert.Equal(sounds + 3, h.Log.Count(l => l.StartsWith("[PlayPickupSound]")));
         }

@@ -14,12 +14,6 @@ namespace TheRebirthKnight.Tests
         static LevelManager Lm => LevelManager.Instance;
         static void PlayerAt(Vector3 p) => Play.Find<PlayerController>().transform.position = p;
 
-        static bool Until(GameHost host, System.Func<bool> cond, float s)
-        {
-            for (float t = 0f; t < s && !cond(); t += 0.02f) host.Frames(1);
-            return cond();
-        }
-
         /// <summary>Menu → No → LV_01, then from just before the arena trigger walk into it.</summary>
         static GameHost Arena()
         {
@@ -93,14 +87,14 @@ namespace TheRebirthKnight.Tests
         public void WavesShowTheirNamesSpawnMoveTheBarAndWaitForTheChest()
         {
             GameHost host = ToWaves();
-            Assert.True(Until(host, () => host.Line("WaveName") != null, 3f));
+            Assert.True(host.Until(() => host.Line("WaveName") != null, 3f));
             Assert.Equal("WaveName: Авангард", host.Line("WaveName"));
             Assert.Equal("WaveTitle: Волна 1", host.Line("WaveTitle"));
-            Assert.True(Until(host, () => host.Line("WaveName") == "WaveName: Стрелки", 4f));
-            Assert.True(Until(host, () => Play.Find<SkeletonArcher>("SkeletonArcher(Clone)") != null, 2f));
+            Assert.True(host.Until(() => host.Line("WaveName") == "WaveName: Стрелки", 4f));
+            Assert.True(host.Until(() => Play.Find<SkeletonArcher>("SkeletonArcher(Clone)") != null, 2f));
             Vector3 a = Play.Find<SkeletonArcher>("SkeletonArcher(Clone)").transform.position, node = new Vector3(2f * System.MathF.Round(a.x / 2f), 0f, 2f * System.MathF.Round(a.z / 2f));
             Assert.True(Vector3.Distance(a, node) < 0.01f && node.z >= 62f && node.z <= 66f && System.MathF.Abs(node.x) <= 12f); // a node of the elevated zone
-            Assert.True(Until(host, () => host.Log.Contains("[LevelManager] ── SpawnWave END, живых: 4 ──"), 3f));
+            Assert.True(host.Until(() => host.Log.Contains("[LevelManager] ── SpawnWave END, живых: 4 ──"), 3f));
             host.Wait(0.1f);
             Object.FindObjectsByType<SkeletonLight>(FindObjectsSortMode.None).First(e => e.transform.position.z > 20f).TakeDamage(999f);
             host.Wait(1f);
@@ -122,7 +116,7 @@ namespace TheRebirthKnight.Tests
             GameHost host = ToWaves();
             var aliveAtStart = new Dictionary<int, int>();
             Lm.OnWaveStarted += i => aliveAtStart[i] = Lm.AliveCount;
-            Assert.True(Until(host, () => host.Log.Contains("[SpawnAtPoints] Заспавнено: 1/2"), 7f));
+            Assert.True(host.Until(() => host.Log.Contains("[SpawnAtPoints] Заспавнено: 1/2"), 7f));
             Assert.Equal(2, aliveAtStart[1]);
             Assert.Contains("[SpawnAtPoints] Нужно: 2, свободных точек: 1, тип зоны: Ground", host.Log);
             var lights = Object.FindObjectsByType<SkeletonLight>(FindObjectsSortMode.None).Where(e => e.transform.position.z > 20f);
@@ -147,7 +141,7 @@ namespace TheRebirthKnight.Tests
                 if (p.transform.position.z > 20f) { PlayerAt(p.transform.position); host.Wait(0.2f); } // the loot, picked up
             Image bar = Play.Find<Image>("BossHpFill");
             PlayerAt(boss.transform.position + boss.transform.forward * 8f); // in its view
-            Assert.True(Until(host, () => Play.Find<EmaristenProjectile>() != null, 3f));
+            Assert.True(host.Until(() => Play.Find<EmaristenProjectile>() != null, 3f));
             Assert.NotEqual(was, totems[0].transform.position);
             Assert.Equal(4f, Vector3.Distance(totems[0].transform.position, boss.transform.position + Vector3.up * 2f), 1);
             Assert.InRange(bar.fillAmount, 0.6f, 0.9f); // 200 of 260 (three totems), healed by the totems
@@ -157,9 +151,9 @@ namespace TheRebirthKnight.Tests
             boss.TakeDamage(120f); // below half: the ultimate, then homing shots
             host.Wait(0.5f);
             Assert.InRange(bar.fillAmount, 0.2f, 0.5f);
-            Assert.True(Until(host, () => Lm.AliveCount == 3, 4f));
-            Assert.True(Until(host, () => Play.Find<BossHomingProjectile>() != null, 5f));
-            Assert.True(Until(host, () => totems[0].IsActive, 3f));
+            Assert.True(host.Until(() => Lm.AliveCount == 3, 4f));
+            Assert.True(host.Until(() => Play.Find<BossHomingProjectile>() != null, 5f));
+            Assert.True(host.Until(() => totems[0].IsActive, 3f));
 
             boss.TakeDamage(999f);
             host.Wait(0.3f);

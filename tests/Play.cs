@@ -43,6 +43,13 @@ namespace TheRebirthKnight.Tests
         public static T Find<T>(string name = null) where T : Component
             => Engine.LiveObjects.Where(g => name == null || g.name == name).Select(g => g.GetComponent<T>()).FirstOrDefault(c => c != null);
 
+        /// <summary>Runs frames until <paramref name="done"/> holds or <paramref name="seconds"/> have passed; whether it holds.</summary>
+        public static bool Until(this GameHost host, Func<bool> done, float seconds)
+        {
+            for (float t = 0f; t < seconds && !done(); t += Time.FrameLength) host.Frames(1);
+            return done();
+        }
+
         /// <summary>The screen line of the named element, e.g. "hpText: 100 / 100".</summary>
         public static string Line(this GameHost host, string name)
             => host.Execute("screen").Split('\n').FirstOrDefault(l => l.StartsWith(name + ": "));

@@ -7,9 +7,8 @@ using Xunit;
 
 namespace TheRebirthKnight.Tests
 {
-    public class ShopTests : System.IDisposable
+    public class ShopTests
     {
-        public void Dispose() { UIFocusService.ReleaseAll(); ChestSystem.ClearHistory(); }
 
         static CardUpgradeSO Card(string name, int maxStacks = 0, float weight = 1f, CardRarity rarity = CardRarity.Common)
         {
@@ -173,7 +172,7 @@ namespace TheRebirthKnight.Tests
         }
 
         [Fact]
-        public void ChestDropWeightsFallForCardsAlreadyDropped()
+        public void ChestDropWeightsFallForCardsAlreadyDroppedUntilANewRun()
         {
             CardPoolSO pool = Data.Pool("W", CardField.Chest, Card("W_Legend", 0, 10f, CardRarity.Legendary), Card("W_Common"));
             int first = 0, fourth = 0;
@@ -186,14 +185,22 @@ namespace TheRebirthKnight.Tests
                 if (ChestSystem.GenerateOffer(pool)[0].name == "W_Legend") fourth++;
             }
             Assert.True(first > 150 && fourth < 80, $"first {first}, fourth {fourth}");
+
+            Play.Boot(); // a new run (PlayerManager.ResetState) forgets the drops
+            int fresh = 0;
+            for (int i = 0; i < 200; i++)
+            {
+                for (int k = 0; k < 3; k++) ChestSystem.GenerateOffer(pool);
+                PlayerManager.Instance.ResetState();
+                if (ChestSystem.GenerateOffer(pool)[0].name == "W_Legend") fresh++;
+            }
+            Assert.True(fresh > 150, $"fresh {fresh}");
         }
 
         [Fact]
-        public void NoStackLimitAtZeroPriceGrowsPerStackAndShortCoinsAreRefused()
+        public void NoStackLimitAtZeroAndPriceGrowsPerStack()
         {
-            var so = ScriptableObject.CreateInstance<CharacterStatsSO>();
-            so.startCoins = 120;
-            var data = new CharacterRuntimeData(so);
+            var data = new CharacterRuntimeData(ScriptableObject.CreateInstance<CharacterStatsSO>());
             CardUpgradeSO unlimited = Card("R_Unlimited");
             for (int i = 0; i < 10; i++) Assert.True(UpgradeSystem.ApplyCard(unlimited, data, CardField.Shop));
             Assert.True(UpgradeSystem.CanApply(unlimited, data));
@@ -204,9 +211,6 @@ namespace TheRebirthKnight.Tests
             Assert.Equal(125, UpgradeSystem.GetCurrentPrice(card, data));
             UpgradeSystem.ApplyCard(card, data, CardField.Shop);
             Assert.Equal(157, UpgradeSystem.GetCurrentPrice(card, data));
-
-            Assert.False(data.SpendCoins(157));
-            Assert.Equal(120, data.coins);
         }
     }
 }

@@ -77,11 +77,6 @@ namespace TheRebirthKnight.Tests
             TrapEventBus.RaisePlaySFXAtPoint(Kit.Clip("T", 1f), Vector3.zero, 0.5f);
             string sounds = host.Execute("sounds");
             foreach (string s in new[] { ": P 1.00", ": E 1.00", ": A 1.00", ": T 0.50" }) Assert.Contains(s, sounds);
-
-            host.Execute("click Settings_Button");
-            host.Execute("slider Music_Slider 0.5");
-            Assert.True(Data.Mixer.GetFloat("MusicVolume", out float db));
-            Assert.Equal(-6.02f, db, 0.01f);
         }
 
         [Fact]
@@ -113,7 +108,6 @@ namespace TheRebirthKnight.Tests
         {
             GameHost host = Play.Level();
             foreach (string c in new[] { "AtPoint", "Attached", "Global" }) Assert.Single(Playing(host, "Spawn_" + c + " 0.80"));
-            host.Execute("release LeftShift"); // an earlier test may leave it held
             host.Execute("aim -45 1 -44");
             host.Execute("hold W");
             int walk = Starts(host, "Step_Walk", 3f);

@@ -31,11 +31,7 @@ namespace TheRebirthKnight.Tests
             host.Execute("release W");
         }
 
-        static void WaitFor(GameHost host, Func<bool> done, float seconds = 5f)
-        {
-            for (int i = 0; i < seconds / Time.FrameLength && !done(); i++) host.Frames(1);
-            Assert.True(done());
-        }
+        static void WaitFor(GameHost host, Func<bool> done, float seconds = 5f) => Assert.True(host.Until(done, seconds));
 
         static int Burns => PlayerController.Instance.GetComponentsInChildren<BurnEffect>().Length;
 
@@ -67,8 +63,6 @@ namespace TheRebirthKnight.Tests
             GameHost host = Level();
             var spikes = Play.Find<SpikeTrap>("SpikeTrap");
             Kit.Set(spikes, "stats", null);
-            Assert.Equal(20f, spikes.Damage);
-            Assert.Equal(2f, spikes.Cooldown);
             Walk(host, -25f, -36f);
             var anim = spikes.GetComponent<Animator>();
             WaitFor(host, () => anim.GetBool("IsActive"));

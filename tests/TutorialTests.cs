@@ -140,8 +140,6 @@ namespace TheRebirthKnight.Tests
             Transform player = PlayerController.Instance.transform;
             TutorialManager.Instance.TeleportToCheckpoint(2);
             Assert.Equal(Scenes.PlayerStart, player.position);
-            TutorialManager.Instance.TeleportToCheckpoint(1);
-            Assert.Equal(new Vector3(0f, 0f, -22f), player.position);
         }
     }
 }

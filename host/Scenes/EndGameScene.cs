@@ -4,13 +4,6 @@ namespace TheRebirthKnight.Host
 {
     public static partial class Scenes
     {
-        static partial void RegisterMore()
-        {
-            Engine.RegisterScene(EndGame, BuildEndGame);
-            Engine.RegisterScene(History, BuildHistory);
-            Engine.RegisterScene(Rehab, BuildRehab);
-        }
-
         /// <summary>The end of a run (full death): R resets the stats and goes to the menu.</summary>
         static void BuildEndGame()
         {

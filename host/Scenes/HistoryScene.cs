@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 using UnityEngine.Video;
 
 namespace TheRebirthKnight.Host
@@ -10,7 +9,6 @@ namespace TheRebirthKnight.Host
         static void BuildHistory()
         {
             Transform canvas = Kit.Canvas("HistoryCanvas");
-            Kit.UI("VideoDisplay", canvas).gameObject.AddComponent<RawImage>();
             var video = Kit.Add<VideoPlayer>("StoryVideo");
             video.clip = new VideoClip { name = "Story", length = 30.0 };
             var loader = Kit.Add<HistorySceneLoader>("HistorySceneLoader");

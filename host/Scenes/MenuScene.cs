@@ -64,5 +64,13 @@ namespace TheRebirthKnight.Host
             Kit.Button("Close_Button", p, "Закрыть").onClick.AddListener(c.Close);
             return c;
         }
+
+        /// <summary>The main menu's music: a shuffled playlist with crossfades.</summary>
+        static void BuildMenuMusic()
+        {
+            var playlist = Kit.Add<MusicPlaylistPlayer>("MenuMusic");
+            Kit.Set(playlist, "_clips", Data.MenuPlaylist());
+            Kit.Set(playlist, "_targetVolume", 0.7f);
+        }
     }
 }

@@ -12,7 +12,7 @@ namespace TheRebirthKnight.Host
             BuildPlayer(lv);
             BuildHud(lv);
             var rehab = Kit.Add<RehabController>("RehabController");
-            Kit.Set(rehab, "_player", lv.Player != null ? lv.Player.GetComponent<PlayerController>() : null);
+            Kit.Set(rehab, "_player", lv.Player.GetComponent<PlayerController>());
             Kit.Set(rehab, "_playerSpawn", Kit.Obj("PlayerSpawn", null, new Vector3(0f, 0f, -30f)).transform);
         }
     }

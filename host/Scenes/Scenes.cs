@@ -31,10 +31,11 @@ namespace TheRebirthKnight.Host
             foreach (string level in Levels) Engine.RegisterScene(level, () => { BuildEnvironment(); BuildGameplay(level); });
             Engine.RegisterScene(Dungeon, BuildEnvironment);
             Engine.RegisterScene(Gameplay, () => BuildGameplay(Levels[0]));
-            RegisterMore();
+            Engine.RegisterScene(EndGame, BuildEndGame);
+            Engine.RegisterScene(History, BuildHistory);
+            Engine.RegisterScene(Rehab, BuildRehab);
         }
 
-        /// <summary>Scenes added by other parts of the host (end of run, history, rehab, tutorial).</summary>
-        static partial void RegisterMore();
+        public static LayerMask Mask(int layer) => (LayerMask)(1 << layer);
     }
 }

@@ -1,6 +1,4 @@
 using Lean.Pool;
-using Pathfinding;
-using TMPro;
 using UnityEngine;
 
 namespace TheRebirthKnight.Host
@@ -23,10 +21,7 @@ namespace TheRebirthKnight.Host
             Block("Wall_East", new Vector3(8.5f, 2.5f, 0f), new Vector3(1f, 6f, 92f), 0, env);
             Block("Wall_South", new Vector3(0f, 2.5f, -45.5f), new Vector3(18f, 6f, 1f), 0, env);
             Block("Wall_North", new Vector3(0f, 2.5f, 45.5f), new Vector3(18f, 6f, 1f), 0, env);
-            var graph = new PointGraph();
-            for (float x = -6f; x <= 6f; x += 2f)
-                for (float z = -16f; z <= 44f; z += 2f) graph.AddNode(new Vector3(x, 0f, z));
-            Kit.Add<AstarPath>("AstarPath", env).graphs = new NavGraph[] { graph };
+            Graph(env, -6f, 6f, -16f, 44f);
 
             var lv = new Level { Name = Tutorial };
             BuildPlayer(lv);
@@ -49,33 +44,19 @@ namespace TheRebirthKnight.Host
             // The skeleton (the levels' light skeleton with the tutorial's stats), its souls and loot.
             using (Engine.Assets())
             {
-                lv.Shared["SoulPrefab"] = Kit.Add<SoulPickup>("Soul").gameObject;
-                lv.Shared["HealthPickupPrefab"] = Pickup<HealthPickup>("HealthPickup");
-                lv.Shared["AmmoPickupPrefab"] = Pickup<AmmoPickup>("AmmoPickup");
-                lv.Shared["ArmorPickupPrefab"] = Pickup<ArmorPickup>("ArmorPickup");
-                lv.Shared["CoinPickupPrefab"] = Pickup<CoinPickup>("CoinPickup");
-                EnemyPrefab<SkeletonLight>(lv, "SkeletonLight", Data.TutorialSkeletonStats(),
-                    new[] { "Idle", "Spawn", "Walk", "Jump", "Land", "Run", "Attack", "Kick", "Slash", "Block" });
+                Loot(lv);
+                lv.Shared["SkeletonLightPrefab"] = EnemyPrefab<SkeletonLight>(lv, "SkeletonLight", Data.TutorialSkeletonStats(),
+                    new[] { "Idle", "Spawn", "Walk", "Jump", "Land", "Run", "Attack", "Kick", "Slash", "Block" }).gameObject;
             }
-            GameObject enemy = Object.Instantiate((GameObject)lv.Shared["SkeletonLightPrefab"], new Vector3(0f, 0f, -2f), Quaternion.LookRotation(Vector3.back));
-            enemy.name = "SkeletonLight_Tutorial";
-            Kit.Set(enemy.GetComponent<EnemyBase>(), "_stuckTimeout", 0f);
-            Kit.Set(tm, "_tutorialEnemy", enemy.GetComponent<EnemyBase>());
+            Kit.Set(tm, "_tutorialEnemy", Place(lv, null, "SkeletonLight", "Tutorial", new Vector3(0f, 0f, -2f)));
 
             Transform level = Kit.Obj("TutorialLevel").transform;
             GameObject disarmed = Kit.Obj("Trap_Disarmed", level, new Vector3(0f, 0f, 12f));
-            var armed = Trap<SpikeTrap>("Trap_Armed", level, new Vector3(0f, 0f, 12f), new Vector3(3f, 1f, 3f));
-            Kit.Set(armed, "stats", Data.TrapStats("Spikes", 10f, 2f));
-            Kit.Set(armed, "_animator", armed.gameObject.AddComponent<Animator>());
+            var armed = Spikes("Trap_Armed", level, new Vector3(0f, 0f, 12f), 2f);
             armed.gameObject.SetActive(false);
             Kit.Set(tm, "_trap", new[] { disarmed, armed.gameObject });
 
-            GameObject Fence(int n, float z)
-            {
-                GameObject f = Kit.Obj("Fence_" + n, level, new Vector3(0f, 2f, z));
-                f.AddComponent<BoxCollider>().size = new Vector3(16f, 4f, 0.5f);
-                return f;
-            }
+            GameObject Fence(int n, float z) => Block("Fence_" + n, new Vector3(0f, 2f, z), new Vector3(16f, 4f, 0.5f), 0, level);
             Kit.Set(tm, "_fence", new[] { Fence(1, -24f), Fence(2, 6f) });
             Kit.Set(tm, "_audioFences", Kit.Clip("FencesDown", 0.5f));
             Kit.Set(tm, "_checkpoints", new[] { Kit.Obj("Checkpoint_0", level, PlayerStart).transform, Kit.Obj("Checkpoint_1", level, new Vector3(0f, 0f, -22f)).transform });
@@ -90,10 +71,7 @@ namespace TheRebirthKnight.Host
             GameObject Zone(string name, float z, float y = 0f, float depth = 2f, float height = 3f)
             {
                 GameObject go = Kit.Obj(name, level, new Vector3(0f, y, z));
-                var box = go.AddComponent<BoxCollider>();
-                box.isTrigger = true;
-                box.center = new Vector3(0f, height / 2f, 0f);
-                box.size = new Vector3(16f, height, depth);
+                Kit.Trigger(go, new Vector3(16f, height, depth), new Vector3(0f, height / 2f, 0f));
                 return go;
             }
             void Typed(TutorialZoneType type, float z, float y = 0f, string suffix = "")
@@ -114,18 +92,11 @@ namespace TheRebirthKnight.Host
             CardView card;
             using (Engine.Assets())
             {
-                chest = ChestPrefab();
-                Kit.Set(chest.GetComponent<ChestInteractable>(), "_cost", 0);
-                chest.GetComponentInChildren<TextMeshProUGUI>(true).text = "[E] Открыть сундук";
+                chest = ChestPrefab(0);
                 card = CardPrefab("Chest", CardField.Chest, "Выбрать");
             }
             LeanPool.Spawn(chest, new Vector3(0f, 0f, 28f), Quaternion.identity);
-            var chestUI = Kit.Add<ChestUIController>("ChestUI", lv.Canvas);
-            CanvasGroup panel = Kit.Panel("ChestPanel", chestUI.transform);
-            Kit.Text("Chest_Title", panel.transform, "Выбери награду");
-            Kit.Set(chestUI, "_panel", panel.gameObject);
-            Kit.Set(chestUI, "_cardsContainer", Kit.UI("ChestCards", panel.transform));
-            Kit.Set(chestUI, "_cardViewPrefab", card);
+            ChestUI(lv.Canvas, card);
         }
     }
 }

@@ -8,12 +8,12 @@ namespace DG.Tweening
     public static class ShortcutExtensions
     {
         public static Tweener DOFade(this CanvasGroup target, float endValue, float duration)
-            => Tweener.To(target, () => target.alpha, v => target.alpha = v, endValue, duration, Lerp);
+            => Tweener.To(target, () => target.alpha, v => target.alpha = v, endValue, duration, Mathf.LerpUnclamped);
 
         public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target, complete);
 
-        public static Tweener DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
-            => Tweener.To(target, () => target.position, v => target.position = snapping ? Round(v) : v, endValue, duration, Vector3.LerpUnclamped);
+        public static Tweener DOMove(this Transform target, Vector3 endValue, float duration)
+            => Tweener.To(target, () => target.position, v => target.position = v, endValue, duration, Vector3.LerpUnclamped);
 
         public static Tweener DOScale(this Transform target, Vector3 endValue, float duration)
             => Tweener.To(target, () => target.localScale, v => target.localScale = v, endValue, duration, Vector3.LerpUnclamped);
@@ -23,7 +23,7 @@ namespace DG.Tweening
         public static Tweener DOPunchScale(this Transform target, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1f)
         {
             Vector3 start = default;
-            float swings = Mathf.Max(1, vibrato);
+            float swings = vibrato;
             return new Tweener(target, duration, () => start = target.localScale, t =>
             {
                 float s = Mathf.Sin(t * swings * Mathf.PI) * (1f - t);
@@ -32,9 +32,9 @@ namespace DG.Tweening
         }
 
         // Moves through the waypoints (starting from the current position) at an even speed along
-        // the curve; CatmullRom passes through every point, Linear goes straight between them.
-        public static Tweener DOPath(this Transform target, Vector3[] path, float duration, PathType pathType = PathType.Linear,
-            PathMode pathMode = PathMode.Full3D, int resolution = 10, Color? gizmoColor = null)
+        // the curve, a Catmull-Rom spline through every point sampled `resolution` times a segment.
+        public static Tweener DOPath(this Transform target, Vector3[] path, float duration, PathType pathType,
+            PathMode pathMode, int resolution, Color? gizmoColor = null)
         {
             var samples = new List<Vector3>();
             var lengths = new List<float>();
@@ -42,15 +42,13 @@ namespace DG.Tweening
             {
                 var p = new List<Vector3> { target.position };
                 p.AddRange(path);
-                int steps = pathType == PathType.CatmullRom ? Mathf.Max(1, resolution) : 1;
+                int steps = resolution;
                 samples.Add(p[0]); lengths.Add(0f);
                 for (int i = 0; i < p.Count - 1; i++)
                     for (int k = 1; k <= steps; k++)
                     {
                         float u = k / (float)steps;
-                        Vector3 q = pathType == PathType.CatmullRom
-                            ? CatmullRom(p[Mathf.Max(i - 1, 0)], p[i], p[i + 1], p[Mathf.Min(i + 2, p.Count - 1)], u)
-                            : Vector3.LerpUnclamped(p[i], p[i + 1], u);
+                        Vector3 q = CatmullRom(p[Mathf.Max(i - 1, 0)], p[i], p[i + 1], p[Mathf.Min(i + 2, p.Count - 1)], u);
                         lengths.Add(lengths[lengths.Count - 1] + Vector3.Distance(samples[samples.Count - 1], q));
                         samples.Add(q);
                     }
@@ -67,14 +65,11 @@ namespace DG.Tweening
         static Vector3 CatmullRom(Vector3 a, Vector3 b, Vector3 c, Vector3 d, float u)
             => 0.5f * (2f * b + (c - a) * u + (2f * a - 5f * b + 4f * c - d) * (u * u) + (3f * b - a - 3f * c + d) * (u * u * u));
 
-        static float Lerp(float a, float b, float t) => a + (b - a) * t;
-        static Vector3 Round(Vector3 v) => new Vector3(System.MathF.Round(v.x), System.MathF.Round(v.y), System.MathF.Round(v.z));
     }
 
     public static class DOTweenModuleUI
     {
         public static Tweener DOFillAmount(this Image target, float endValue, float duration)
-            => Tweener.To(target, () => target.fillAmount, v => target.fillAmount = v, Mathf.Clamp01(endValue), duration,
-                (a, b, t) => a + (b - a) * t);
+            => Tweener.To(target, () => target.fillAmount, v => target.fillAmount = v, Mathf.Clamp01(endValue), duration, Mathf.LerpUnclamped);
     }
 }

@@ -8,31 +8,29 @@ namespace DG.Tweening
     public delegate void TweenCallback();
     public delegate void TweenCallback<in T>(T value);
     public enum Ease { InCubic, InOutSine, OutBack, OutCubic, OutExpo, OutQuad }
-    public enum PathType { Linear, CatmullRom }
+    public enum PathType { CatmullRom }
     public enum PathMode { Full3D }
 
     public abstract class Tween
     {
         static readonly List<Tween> _running = new List<Tween>();
-        static int _seenFrame;
         internal object target;
         internal float duration, delay, elapsed, waited;
         internal Ease ease = Ease.OutQuad; // DOTween's default ease
         internal bool started, dead;
         internal TweenCallback onComplete;
 
-        static Tween() => Engine.SystemsUpdate += UpdateAll;
-        internal Tween(object target, float duration) { Sync(); this.target = target; this.duration = duration; _running.Add(this); }
+        internal Tween(object target, float duration) { this.target = target; this.duration = duration; _running.Add(this); }
 
-        // Engine.Reset sets the frame count back: the tweens of the old run are dropped.
-        static void Sync() { if (Time.frameCount < _seenFrame) _running.Clear(); _seenFrame = Time.frameCount; }
+        /// <summary>Engine.Reset: the tweens of the old run are dropped.</summary>
+        internal static void Reset() => _running.Clear();
 
         internal abstract void Begin();          // captures start values (after the delay)
         internal abstract void Apply(float t);   // t = eased progress
 
-        static void UpdateAll()
+        /// <summary>Run by the engine every frame after coroutines.</summary>
+        internal static void UpdateAll()
         {
-            Sync();
             foreach (Tween t in _running.ToArray())
                 if (!t.dead) t.Step(Time.deltaTime);
             _running.RemoveAll(t => t.dead);
@@ -41,22 +39,18 @@ namespace DG.Tweening
         void Step(float dt)
         {
             if (target is UnityEngine.Object o && o == null) { dead = true; return; }
-            try
+            if (!started)
             {
-                if (!started)
-                {
-                    waited += dt;
-                    if (waited < delay) return;
-                    dt = waited - delay;
-                    started = true;
-                    Begin();
-                }
-                elapsed += dt;
-                float p = duration <= 0f ? 1f : Mathf.Clamp01(elapsed / duration);
-                Apply(Evaluate(ease, p));
-                if (p >= 1f) Finish();
+                waited += dt;
+                if (waited < delay) return;
+                dt = waited - delay;
+                started = true;
+                Begin();
             }
-            catch (Exception e) { dead = true; Debug.LogWarning("DOTween: a tween callback failed and the tween was killed: " + e.Message); }
+            elapsed += dt;
+            float p = duration <= 0f ? 1f : Mathf.Clamp01(elapsed / duration);
+            Apply(Evaluate(ease, p));
+            if (p >= 1f) Finish();
         }
 
         void Finish() { dead = true; onComplete?.Invoke(); }
@@ -87,8 +81,7 @@ namespace DG.Tweening
                 case Ease.OutBack: { const float s = 1.70158f; float u = t - 1f; return 1f + (s + 1f) * u * u * u + s * u * u; }
                 case Ease.OutCubic: { float u = 1f - t; return 1f - u * u * u; }
                 case Ease.OutExpo: return t >= 1f ? 1f : 1f - MathF.Pow(2f, -10f * t);
-                case Ease.OutQuad: return 1f - (1f - t) * (1f - t);
-                default: return t;
+                default: return 1f - (1f - t) * (1f - t); // OutQuad
             }
         }
     }
@@ -117,7 +110,7 @@ namespace DG.Tweening
     public static class DOVirtual
     {
         public static Tweener Float(float from, float to, float duration, TweenCallback<float> onVirtualUpdate)
-            => new Tweener(null, duration, null, t => onVirtualUpdate(from + (to - from) * t));
+            => new Tweener(null, duration, null, t => onVirtualUpdate(Mathf.LerpUnclamped(from, to, t)));
     }
 
     public static class TweenExtensions

@@ -9,9 +9,7 @@ namespace Lean.Pool
         static readonly Dictionary<GameObject, GameObject> _prefabOf = new Dictionary<GameObject, GameObject>(ReferenceEqualityComparer.Instance);
         static readonly Dictionary<GameObject, List<GameObject>> _despawned = new Dictionary<GameObject, List<GameObject>>(ReferenceEqualityComparer.Instance);
         static readonly List<(GameObject clone, float at)> _delayed = new List<(GameObject, float)>();
-        static int _seenFrame;
 
-        static LeanPool() => Engine.SystemsUpdate += Update;
 
         public static GameObject Spawn(GameObject prefab, Transform parent = null, bool worldPositionStays = false)
         {
@@ -24,7 +22,6 @@ namespace Lean.Pool
         public static GameObject Spawn(GameObject prefab, Vector3 position, Quaternion rotation, Transform parent = null)
         {
             if (prefab == null) { Debug.LogError("Attempting to spawn a null prefab."); return null; }
-            Sync();
             if (_despawned.TryGetValue(prefab, out var free))
             {
                 free.RemoveAll(c => c == null);
@@ -53,7 +50,6 @@ namespace Lean.Pool
         public static void Despawn(GameObject clone, float delay = 0f)
         {
             if (clone == null) { Debug.LogWarning("You're attempting to despawn a null gameObject."); return; }
-            Sync();
             if (!_prefabOf.ContainsKey(clone))
             {
                 Debug.LogWarning("You're attempting to despawn " + clone.name + ", but it wasn't spawned from a pool, so it will be destroyed.", clone);
@@ -75,16 +71,12 @@ namespace Lean.Pool
             free.Add(clone);
         }
 
-        // Engine.Reset sets the frame count back: the clones of the old run are forgotten.
-        static void Sync()
-        {
-            if (Time.frameCount < _seenFrame) { _prefabOf.Clear(); _despawned.Clear(); _delayed.Clear(); }
-            _seenFrame = Time.frameCount;
-        }
+        /// <summary>Engine.Reset: the clones of the old run are forgotten.</summary>
+        internal static void Reset() { _prefabOf.Clear(); _despawned.Clear(); _delayed.Clear(); }
 
-        static void Update()
+        /// <summary>Run by the engine every frame after coroutines: delayed despawns come due.</summary>
+        internal static void Update()
         {
-            Sync();
             foreach (var d in _delayed.ToArray())
                 if (d.at <= Time.time + 1e-5f) DespawnNow(d.clone);
         }

@@ -36,7 +36,6 @@ namespace Pathfinding
         IEnumerator _traversal;
 
         static readonly Vector3 Infinity = new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
-        static FollowerEntity() => Engine.SystemsUpdate += UpdateAll;
         void OnDisable() => AbortLink();
 
         public Vector3 velocity
@@ -56,7 +55,7 @@ namespace Pathfinding
             _velocity = _push = Vector3.zero;
         }
 
-        static void UpdateAll()
+        internal static void UpdateAll()
         {
             float dt = Time.deltaTime;
             if (dt <= 0f) return;

@@ -30,21 +30,14 @@ namespace Pathfinding
     public class PointGraph : NavGraph
     {
         readonly List<GraphNode> _nodes = new List<GraphNode>();
-        public GraphNode AddNode(Vector3 position, bool walkable = true)
-        {
-            var n = new GraphNode { position = (Int3)position, Walkable = walkable };
-            _nodes.Add(n);
-            return n;
-        }
+        public void AddNode(Vector3 position) => _nodes.Add(new GraphNode { position = (Int3)position, Walkable = true });
         public override void GetNodes(Action<GraphNode> action) { foreach (GraphNode n in _nodes) action(n); }
     }
 
+    /// <summary>Which nodes a query accepts; the scripts ask only for walkable ones.</summary>
     public sealed class NearestNodeConstraint
     {
-        readonly Func<GraphNode, bool> _accepts;
-        NearestNodeConstraint(Func<GraphNode, bool> accepts) { _accepts = accepts; }
-        public static NearestNodeConstraint Walkable { get; } = new NearestNodeConstraint(n => n.Walkable);
-        internal bool Accepts(GraphNode n) => _accepts(n);
+        public static NearestNodeConstraint Walkable { get; } = new NearestNodeConstraint();
     }
 
     public struct NNInfo
@@ -66,9 +59,9 @@ namespace Pathfinding
             var best = new NNInfo();
             float bestSq = float.PositiveInfinity;
             foreach (NavGraph g in graphs)
-                g?.GetNodes(n =>
+                g.GetNodes(n =>
                 {
-                    if (constraint != null && !constraint.Accepts(n)) return;
+                    if (!n.Walkable) return;
                     Vector3 p = (Vector3)n.position;
                     float sq = (p - position).sqrMagnitude;
                     if (sq < bestSq) { bestSq = sq; best = new NNInfo { node = n, position = p }; }

@@ -10,14 +10,14 @@ namespace TheRebirthKnight.Host
         public static readonly Vector3 ChestPosition = new Vector3(20f, 0f, -34f), MerchantStart = new Vector3(24f, 0f, -38f);
 
         /// <summary>The chest (a pooled prefab, one placed now), the chest's and the shop's card panels, the merchant.</summary>
-        static partial void BuildChestAndShop(Level lv)
+        static void BuildChestAndShop(Level lv)
         {
-            Transform canvas = lv.Canvas != null ? lv.Canvas : Kit.Canvas("ShopCanvas");
+            Transform canvas = lv.Canvas;
             GameObject chest;
             CardView chestCard, shopCard, slotCard;
             using (Engine.Assets())
             {
-                chest = ChestPrefab();
+                chest = ChestPrefab(50);
                 chestCard = CardPrefab("Chest", CardField.Chest, "Выбрать");
                 shopCard = CardPrefab("Shop", CardField.Shop, "Купить");
                 slotCard = CardPrefab("Slot", CardField.RandomSlot, "Взять");
@@ -27,19 +27,13 @@ namespace TheRebirthKnight.Host
             placed.name = "Chest";
             lv.Shared["Chest"] = placed;
             // A few coins on the way from the start to the chest.
-            if (lv.Shared.TryGetValue("CoinPickupPrefab", out object coin))
-                for (int i = 0; i < 5; i++)
-                    LeanPool.Spawn((GameObject)coin, Vector3.Lerp(PlayerStart, ChestPosition, 0.25f + 0.15f * i), Quaternion.identity).GetComponent<CoinPickup>().Init(25);
+            for (int i = 0; i < 5; i++)
+                LeanPool.Spawn((GameObject)lv.Shared["CoinPickupPrefab"], Vector3.Lerp(PlayerStart, ChestPosition, 0.25f + 0.15f * i), Quaternion.identity).GetComponent<CoinPickup>().Init(25);
 
-            var chestUI = Kit.Add<ChestUIController>("ChestUI", canvas);
-            CanvasGroup panel = Kit.Panel("ChestPanel", chestUI.transform);
-            Kit.Text("Chest_Title", panel.transform, "Выбери награду");
-            Kit.Set(chestUI, "_panel", panel.gameObject);
-            Kit.Set(chestUI, "_cardsContainer", Kit.UI("ChestCards", panel.transform));
-            Kit.Set(chestUI, "_cardViewPrefab", chestCard);
+            ChestUI(canvas, chestCard);
 
             var shopUI = Kit.Add<ShopUIController>("ShopUI", canvas);
-            panel = Kit.Panel("ShopPanel", shopUI.transform);
+            CanvasGroup panel = Kit.Panel("ShopPanel", shopUI.transform);
             Kit.Text("Shop_Title", panel.transform, "Лавка торговца");
             Kit.Set(shopUI, "_panel", panel.gameObject);
             Kit.Set(shopUI, "_coinsText", Kit.Text("Shop_Coins", panel.transform));
@@ -52,11 +46,15 @@ namespace TheRebirthKnight.Host
             lv.Shared["Merchant"] = BuildMerchant();
         }
 
-        static RuntimeAnimatorController Controller(params (string name, float length)[] states)
+        /// <summary>The chest's card panel (ChestUIController) on <paramref name="canvas"/>.</summary>
+        static void ChestUI(Transform canvas, CardView card)
         {
-            var clips = new AnimationClip[states.Length];
-            for (int i = 0; i < states.Length; i++) clips[i] = new AnimationClip { name = states[i].name, length = states[i].length };
-            return new RuntimeAnimatorController(clips);
+            var chestUI = Kit.Add<ChestUIController>("ChestUI", canvas);
+            CanvasGroup panel = Kit.Panel("ChestPanel", chestUI.transform);
+            Kit.Text("Chest_Title", panel.transform, "Выбери награду");
+            Kit.Set(chestUI, "_panel", panel.gameObject);
+            Kit.Set(chestUI, "_cardsContainer", Kit.UI("ChestCards", panel.transform));
+            Kit.Set(chestUI, "_cardViewPrefab", card);
         }
 
         /// <summary>A world-space label over an object (hints, speech).</summary>
@@ -68,21 +66,20 @@ namespace TheRebirthKnight.Host
             return t;
         }
 
-        static GameObject ChestPrefab()
+        /// <summary>A chest costing <paramref name="cost"/> coins (0: free), its hint saying so.</summary>
+        static GameObject ChestPrefab(int cost)
         {
             GameObject go = Kit.Obj("Chest");
-            go.AddComponent<Animator>().runtimeAnimatorController = Controller(("Idle", 1f), ("Open", 1f), ("Close", 0.8f));
-            var trigger = go.AddComponent<BoxCollider>();
-            trigger.isTrigger = true;
-            trigger.center = new Vector3(0f, 1f, 0f);
-            trigger.size = new Vector3(4f, 2f, 4f);
+            Animator anim = Kit.Animator(go, ("Idle", 1f), ("Open", 1f), ("Close", 0.8f));
+            Kit.Trigger(go, new Vector3(4f, 2f, 4f), new Vector3(0f, 1f, 0f));
             var chest = go.AddComponent<ChestInteractable>();
-            Kit.Set(chest, "_cost", 50);
+            Kit.Set(chest, "_cost", cost);
             Kit.Set(chest, "_openSound", Kit.Clip("Chest_Open", 1f));
             Kit.Set(chest, "_closeSound", Kit.Clip("Chest_Close", 0.8f));
             Kit.Set(chest, "_cardPool", Data.ChestPool());
-            Kit.Set(chest, "_animator", go.GetComponent<Animator>());
-            Kit.Set(chest, "_interactHint", Label("Chest_Hint", go.transform, 1.8f, "[E] Открыть сундук — 50 монет", false).gameObject);
+            Kit.Set(chest, "_animator", anim);
+            string hint = cost > 0 ? $"[E] Открыть сундук — {cost} монет" : "[E] Открыть сундук";
+            Kit.Set(chest, "_interactHint", Label("Chest_Hint", go.transform, 1.8f, hint, false).gameObject);
             GameObject glow = Kit.Obj("Chest_Highlight");
             glow.AddComponent<ParticleSystem>();
             Kit.Set(chest, "_highlightPrefab", glow);
@@ -128,14 +125,14 @@ namespace TheRebirthKnight.Host
             var ai = Kit.Add<MerchantAI>("Merchant", null, MerchantStart);
             GameObject go = ai.gameObject;
             MerchantDataSO data = Data.Merchant();
-            go.AddComponent<Animator>().runtimeAnimatorController = Controller(("Idle", 1f), ("Walk", 1f), ("Run", 0.6f));
+            Animator anim = Kit.Animator(go, ("Idle", 1f), ("Walk", 1f), ("Run", 0.6f));
             Kit.Set(ai, "_data", data);
             Kit.Set(ai, "_cardPool", Data.MerchantPool());
             Kit.Set(ai, "_staticCard1", Data.SharpBolts());
             Kit.Set(ai, "_staticCard2", Data.HealPotion());
-            Kit.Set(ai, "_enemyMask", (LayerMask)(1 << EnemyLayer));
-            Kit.Set(ai, "_obstacleMask", (LayerMask)1);
-            Kit.Set(ai, "_playerMask", (LayerMask)(1 << PlayerLayer));
+            Kit.Set(ai, "_enemyMask", Mask(EnemyLayer));
+            Kit.Set(ai, "_obstacleMask", Mask(0));
+            Kit.Set(ai, "_playerMask", Mask(PlayerLayer));
             Transform ui = Kit.Canvas("Merchant_UI", go.transform);
             ui.localPosition = new Vector3(0f, 2.2f, 0f);
             Image icon = Kit.Image("Merchant_ShopIcon", ui);
@@ -147,7 +144,7 @@ namespace TheRebirthKnight.Host
             bubble.gameObject.SetActive(false);
             Kit.Set(ai, "_replicaBubble", bubble.gameObject);
             Kit.Set(ai, "_interactHint", Label("Merchant_Hint", go.transform, 1.6f, "[E] Торговать", false).gameObject);
-            Kit.Set(ai, "_animator", go.GetComponent<Animator>());
+            Kit.Set(ai, "_animator", anim);
             Kit.Set(ai, "_objectMerchant", go);
             Kit.Set(ai, "_footstepClips", new[] { Kit.Clip("Merchant_Step1", 0.3f), Kit.Clip("Merchant_Step2", 0.3f) });
             return ai;

@@ -9,39 +9,30 @@ namespace TheRebirthKnight.Host
     {
         /// <summary>
         /// The PlayerSurroundManager around the player, the enemy prefabs (lv.Shared["SkeletonLightPrefab"], ...Heavy,
-        /// ...Archer, ...Sniper; their stats as "SkeletonLightStats", ...), the projectile prefabs ("EnemyArrowPrefab",
-        /// "SniperBoltPrefab", "EmaristenProjectilePrefab", "BossHomingProjectilePrefab"), pickups ("HealthPickupPrefab",
-        /// ...) and soul ("SoulPrefab"); placed enemies at z -20..0 facing the start, a health, armor and ammo pickup
-        /// at z -48 (x 4, 12, 20).
+        /// ...Archer, ...Sniper; the light one's stats as "SkeletonLightStats"), the boss's projectile prefabs
+        /// ("EmaristenProjectilePrefab", "BossHomingProjectilePrefab"), pickups and soul (see Loot); placed enemies at
+        /// z -20..0 facing the start, a health, armor and ammo pickup at z -48 (x 4, 12, 20).
         /// </summary>
-        static partial void BuildEnemies(Level lv)
+        static void BuildEnemies(Level lv)
         {
             var surround = Kit.Add<PlayerSurroundManager>("PlayerSurroundManager");
             Kit.Set(surround, "_player", lv.Player.transform);
 
             using (Engine.Assets())
             {
-                GameObject soul = Kit.Add<SoulPickup>("Soul").gameObject;
-                Kit.Set(soul.GetComponent<SoulPickup>(), "size", Vector3.one * 0.3f);
-                lv.Shared["SoulPrefab"] = soul;
-                lv.Shared["HealthPickupPrefab"] = Pickup<HealthPickup>("HealthPickup");
-                lv.Shared["AmmoPickupPrefab"] = Pickup<AmmoPickup>("AmmoPickup");
-                lv.Shared["ArmorPickupPrefab"] = Pickup<ArmorPickup>("ArmorPickup");
-                lv.Shared["CoinPickupPrefab"] = Pickup<CoinPickup>("CoinPickup");
-
-                GameObject arrow = Kit.Add<EnemyArrow>("EnemyArrow").gameObject;
-                GameObject bolt = Kit.Add<EnemyArrow>("SniperBolt").gameObject;
-                Kit.Set(bolt.GetComponent<EnemyArrow>(), "_speed", 60f);
+                Loot(lv);
+                var arrow = Kit.Add<EnemyArrow>("EnemyArrow");
+                var bolt = Kit.Add<EnemyArrow>("SniperBolt");
+                Kit.Set(bolt, "_speed", 60f);
                 var emaristen = Kit.Obj("EmaristenProjectile");
                 emaristen.AddComponent<SphereCollider>().isTrigger = true;
                 emaristen.AddComponent<EmaristenProjectile>();
-                lv.Shared["EnemyArrowPrefab"] = arrow;
-                lv.Shared["SniperBoltPrefab"] = bolt;
                 lv.Shared["EmaristenProjectilePrefab"] = emaristen;
                 lv.Shared["BossHomingProjectilePrefab"] = Kit.Add<BossHomingProjectile>("BossHomingProjectile").gameObject;
 
                 string[] move = { "Idle", "Spawn", "Walk", "Jump", "Land" };
-                var light = EnemyPrefab<SkeletonLight>(lv, "SkeletonLight", Data.SkeletonLightStats(), move.Concat(new[] { "Run", "Attack", "Kick", "Slash", "Block" }));
+                EnemyStatsSO lightStats = Data.SkeletonLightStats();
+                var light = EnemyPrefab<SkeletonLight>(lv, "SkeletonLight", lightStats, move.Concat(new[] { "Run", "Attack", "Kick", "Slash", "Block" }));
                 GameObject shield = Kit.Obj("Shield", light.transform, new Vector3(0f, 1f, 0.4f));
                 shield.SetActive(false);
                 Kit.Set(light, "_shieldVisual", shield);
@@ -55,23 +46,25 @@ namespace TheRebirthKnight.Host
                 Kit.Set(heavy, "_dashChargeVFX", charge);
 
                 var archer = EnemyPrefab<SkeletonArcher>(lv, "SkeletonArcher", Data.SkeletonArcherStats(), move.Append("Shoot"));
-                Kit.Set(archer, "_arrowPrefab", arrow);
+                Kit.Set(archer, "_arrowPrefab", arrow.gameObject);
                 Kit.Set(archer, "_shootPoint", Kit.Obj("ShootPoint", archer.transform, new Vector3(0f, 1.5f, 0.5f)).transform);
 
                 var sniper = EnemyPrefab<SkeletonSniper>(lv, "SkeletonSniper", Data.SkeletonSniperStats(), move.Append("Shoot"));
-                Kit.Set(sniper, "_boltPrefab", bolt);
+                Kit.Set(sniper, "_boltPrefab", bolt.gameObject);
                 Kit.Set(sniper, "_shootPoint", Kit.Obj("ShootPoint", sniper.transform, new Vector3(0f, 1.5f, 0.5f)).transform);
                 Kit.Set(sniper, "_detectionRange", 25f); // the 18–22 m firing band and a little more
                 sniper.gameObject.AddComponent<LineRenderer>().enabled = false;
+                foreach (EnemyBase e in new EnemyBase[] { light, heavy, archer, sniper }) lv.Shared[e.name + "Prefab"] = e.gameObject;
+                lv.Shared["SkeletonLightStats"] = lightStats;
             }
 
             // Placed guards stand and look around (no route), so the stuck check is off for them.
             Transform root = Kit.Obj("Enemies").transform;
-            Place(lv, root, "SkeletonLight", 1, new Vector3(-16f, 0f, -16f));
-            Place(lv, root, "SkeletonLight", 2, new Vector3(-18f, 0f, -12f));
-            Place(lv, root, "SkeletonHeavy", 1, new Vector3(0f, 0f, -12f));
-            Place(lv, root, "SkeletonArcher", 1, new Vector3(16f, 0f, -20f));
-            Place(lv, root, "SkeletonSniper", 1, new Vector3(22f, 0f, -2f));
+            Place(lv, root, "SkeletonLight", "1", new Vector3(-16f, 0f, -16f));
+            Place(lv, root, "SkeletonLight", "2", new Vector3(-18f, 0f, -12f));
+            Place(lv, root, "SkeletonHeavy", "1", new Vector3(0f, 0f, -12f));
+            Place(lv, root, "SkeletonArcher", "1", new Vector3(16f, 0f, -20f));
+            Place(lv, root, "SkeletonSniper", "1", new Vector3(22f, 0f, -2f));
 
             Transform pickups = Kit.Obj("Pickups").transform;
             string[] kinds = { "HealthPickup", "ArmorPickup", "AmmoPickup" };
@@ -79,12 +72,25 @@ namespace TheRebirthKnight.Host
                 LeanPool.Spawn((GameObject)lv.Shared[kinds[i] + "Prefab"], new Vector3(4f + 8f * i, 0f, -48f), Quaternion.identity, pickups);
         }
 
-        static void Place(Level lv, Transform parent, string kind, int n, Vector3 at)
+        /// <summary>A placed enemy named kind_id facing the start, its stuck check off.</summary>
+        static EnemyBase Place(Level lv, Transform parent, string kind, string id, Vector3 at)
         {
             GameObject go = Object.Instantiate((GameObject)lv.Shared[kind + "Prefab"], at, Quaternion.LookRotation(Vector3.back));
-            go.name = kind + "_" + n;
+            go.name = kind + "_" + id;
             go.transform.SetParent(parent, true);
-            Kit.Set(go.GetComponent<EnemyBase>(), "_stuckTimeout", 0f);
+            return Kit.Set(go.GetComponent<EnemyBase>(), "_stuckTimeout", 0f);
+        }
+
+        /// <summary>The soul and pickup prefabs enemies drop (lv.Shared["SoulPrefab"], "HealthPickupPrefab", "AmmoPickupPrefab", ...).</summary>
+        static void Loot(Level lv)
+        {
+            var soul = Kit.Add<SoulPickup>("Soul");
+            Kit.Set(soul, "size", Vector3.one * 0.3f);
+            lv.Shared["SoulPrefab"] = soul.gameObject;
+            lv.Shared["HealthPickupPrefab"] = Pickup<HealthPickup>("HealthPickup");
+            lv.Shared["AmmoPickupPrefab"] = Pickup<AmmoPickup>("AmmoPickup");
+            lv.Shared["ArmorPickupPrefab"] = Pickup<ArmorPickup>("ArmorPickup");
+            lv.Shared["CoinPickupPrefab"] = Pickup<CoinPickup>("CoinPickup");
         }
 
         /// <summary>An enemy: capsule hitbox on the Enemy layer, A* agent, hit flash, loot, and under it the model (renderer, animator).</summary>
@@ -98,15 +104,14 @@ namespace TheRebirthKnight.Host
             go.AddComponent<HighlightEffect>();
             GameObject model = Kit.Obj("Model", go.transform, new Vector3(0f, 1f, 0f));
             model.AddComponent<MeshRenderer>();
-            var anim = model.AddComponent<Animator>();
-            anim.runtimeAnimatorController = new RuntimeAnimatorController(states.Select(s => new AnimationClip { name = s, length = ClipLength(s) }).ToArray());
+            var anim = Kit.Animator(model, states.Select(s => (s, ClipLength(s))).ToArray());
 
             T enemy = go.AddComponent<T>();
             Kit.Set(enemy, "_stats", stats);
             Kit.Set(enemy, "_animator", anim);
             Kit.Set(enemy, "_hitboxColliders", new Collider[] { body });
-            Kit.Set(enemy, "_playerMask", (LayerMask)(1 << PlayerLayer));
-            Kit.Set(enemy, "_obstacleMask", (LayerMask)1);
+            Kit.Set(enemy, "_playerMask", Mask(PlayerLayer));
+            Kit.Set(enemy, "_obstacleMask", Mask(0));
             Kit.Set(enemy, "_soulPrefab", lv.Shared["SoulPrefab"]);
 
             var loot = go.AddComponent<LootDropper>();
@@ -114,9 +119,6 @@ namespace TheRebirthKnight.Host
             Kit.Set(loot, "_ammoLoot", new LootEntry { prefab = (GameObject)lv.Shared["AmmoPickupPrefab"], dropChance = 0.4f });
             Kit.Set(loot, "_armorLoot", new LootEntry { prefab = (GameObject)lv.Shared["ArmorPickupPrefab"], dropChance = 0.2f });
             Kit.Set(loot, "_coinLoot", new LootEntry { prefab = (GameObject)lv.Shared["CoinPickupPrefab"], dropChance = 1f });
-
-            lv.Shared[name + "Prefab"] = go;
-            lv.Shared[name + "Stats"] = stats;
             return enemy;
         }
 

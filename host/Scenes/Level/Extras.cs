@@ -14,19 +14,16 @@ namespace TheRebirthKnight.Host
         /// pylons, billboards on world-space UI, an enemy path over a jump link, a stuck-enemy zone, a collider remover
         /// and a looping effect.
         /// </summary>
-        static partial void BuildExtras(Level lv)
+        static void BuildExtras(Level lv)
         {
             Transform root = Kit.Obj("Extras").transform;
             Kit.Set(Kit.Add<LevelAudioStarter>("LevelAudioStarter", root), "_config", Data.LevelAudio(lv.Name));
 
-            if (lv.Player != null)
-            {
-                var audio = lv.Player.AddComponent<PlayerAudio>();
-                Kit.Set(audio, "_walkSounds", Data.Clips("Step_Walk", 3, 0.1f));
-                Kit.Set(audio, "_sprintSounds", Data.Clips("Step_Sprint", 3, 0.1f));
-                Kit.Set(audio, "_jumpSounds", Data.Clips("Jump", 2, 0.4f));
-                BuildCompanion(lv.Player.transform.position + new Vector3(2f, 0f, 1f), root);
-            }
+            var audio = lv.Player.AddComponent<PlayerAudio>();
+            Kit.Set(audio, "_walkSounds", Data.Clips("Step_Walk", 3, 0.1f));
+            Kit.Set(audio, "_sprintSounds", Data.Clips("Step_Sprint", 3, 0.1f));
+            Kit.Set(audio, "_jumpSounds", Data.Clips("Jump", 2, 0.4f));
+            BuildCompanion(lv.Player.transform.position + new Vector3(2f, 0f, 1f), root);
 
             Type mode = typeof(SFXSpawner).GetNestedType("SFXMode", System.Reflection.BindingFlags.NonPublic);
             string[] modes = { "AtPoint", "Attached", "Global" };
@@ -41,7 +38,7 @@ namespace TheRebirthKnight.Host
             var zone = Kit.Add<TriggerZone>("SoundTrigger", root, new Vector3(27f, 1.5f, -18f));
             zone.transform.localScale = new Vector3(6f, 3f, 6f);
             Kit.Set(zone, "_clip", Kit.Clip("Zone_Whisper", 3f));
-            Kit.Set(zone, "_playerMask", (LayerMask)(1 << PlayerLayer));
+            Kit.Set(zone, "_playerMask", Mask(PlayerLayer));
 
             Transform pylonA = Kit.Obj("Pylon_A", root, new Vector3(38f, 2f, -16f)).transform;
             Transform pylonB = Kit.Obj("Pylon_B", root, new Vector3(44f, 2f, -16f)).transform;
@@ -52,7 +49,7 @@ namespace TheRebirthKnight.Host
 
             // World-space UI of the chest/shop part (the chest's hint, the merchant's bubble) faces the camera.
             foreach (string key in new[] { "ChestPrefab", "Chest", "Merchant" })
-                if (lv.Shared.TryGetValue(key, out object owner) && (owner as GameObject ?? (owner as Component)?.gameObject) is GameObject go)
+                if (Shared(lv, key) is GameObject go)
                     foreach (Canvas c in go.GetComponentsInChildren<Canvas>(true)) c.gameObject.AddComponent<BillboardUI>();
 
             BuildEnemyPaths(lv, root);
@@ -77,13 +74,9 @@ namespace TheRebirthKnight.Host
         static void BuildCompanion(Vector3 position, Transform root)
         {
             var companion = Kit.Add<Companion>("Companion", root, position);
-            Kit.Set(companion, "_enemyMask", (LayerMask)(1 << EnemyLayer));
-            var animator = Kit.Add<Animator>("Companion_Model", companion.transform);
-            animator.runtimeAnimatorController = new RuntimeAnimatorController(
-                new AnimationClip { name = "Idle", length = 1f }, new AnimationClip { name = "Walk", length = 0.8f },
-                new AnimationClip { name = "Run", length = 0.6f }, new AnimationClip { name = "Attack", length = 0.8f },
-                new AnimationClip { name = "Death", length = 1.2f }, new AnimationClip { name = "Revive", length = 1.5f });
-            Kit.Set(companion, "_animator", animator);
+            Kit.Set(companion, "_enemyMask", Mask(EnemyLayer));
+            Kit.Set(companion, "_animator", Kit.Animator(Kit.Obj("Companion_Model", companion.transform),
+                ("Idle", 1f), ("Walk", 0.8f), ("Run", 0.6f), ("Attack", 0.8f), ("Death", 1.2f), ("Revive", 1.5f)));
         }
 
         /// <summary>
@@ -101,16 +94,15 @@ namespace TheRebirthKnight.Host
             Kit.Set(stuck, "_deathDelay", 5f);
 
             // A variant of the enemies part's light skeleton that gives no score or coins, so these deaths leave the HUD be.
-            GameObject prefab = null;
-            if (lv.Shared.TryGetValue("SkeletonLightPrefab", out object p) && lv.Shared.TryGetValue("SkeletonLightStats", out object s))
-                using (Engine.Assets())
-                {
-                    prefab = Object.Instantiate((GameObject)p);
-                    prefab.name = "PathSkeleton";
-                    var stats = Object.Instantiate((EnemyStatsSO)s);
-                    stats.scoreReward = stats.coinReward = 0;
-                    Kit.Set(prefab.GetComponent<EnemyBase>(), "_stats", stats);
-                }
+            GameObject prefab;
+            using (Engine.Assets())
+            {
+                prefab = Object.Instantiate((GameObject)lv.Shared["SkeletonLightPrefab"]);
+                prefab.name = "PathSkeleton";
+                var stats = Object.Instantiate((EnemyStatsSO)lv.Shared["SkeletonLightStats"]);
+                stats.scoreReward = stats.coinReward = 0;
+                Kit.Set(prefab.GetComponent<EnemyBase>(), "_stats", stats);
+            }
             SpawnOnPath("JumpPath", new Vector3(30f, 0f, 12f), new Vector3(30f, 0f, -2f), prefab, root);
             SpawnOnPath("StuckPath", new Vector3(40f, 0f, 12f), new Vector3(40f, 0f, 12f), prefab, root);
         }
@@ -128,14 +120,6 @@ namespace TheRebirthKnight.Host
             Kit.Set(point, "_waveZone", waveZone);
             point.enemyPrefabFromLevel = prefab;
             point.totalToSpawnFromLevel = 1;
-        }
-
-        /// <summary>The main menu's music: a shuffled playlist with crossfades.</summary>
-        static void BuildMenuMusic()
-        {
-            var playlist = Kit.Add<MusicPlaylistPlayer>("MenuMusic");
-            Kit.Set(playlist, "_clips", Data.MenuPlaylist());
-            Kit.Set(playlist, "_targetVolume", 0.7f);
         }
     }
 }

@@ -9,7 +9,7 @@ namespace TheRebirthKnight.Host
         /// The HUD canvas with HUDManager (grouped panels made here, the other fields by Kit.AutoUI) and the GameManager
         /// with its pause canvas and Resume / Main menu / Quit buttons.
         /// </summary>
-        static partial void BuildHud(Level lv)
+        static void BuildHud(Level lv)
         {
             Transform canvas = Kit.Canvas("HUDCanvas");
             lv.Canvas = canvas;

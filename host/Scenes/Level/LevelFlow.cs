@@ -1,5 +1,4 @@
 using HighlightPlus;
-using TMPro;
 using UnityEngine;
 
 namespace TheRebirthKnight.Host
@@ -14,21 +13,22 @@ namespace TheRebirthKnight.Host
         /// <summary>
         /// The level's flow: LevelManager with this level's LevelSO (next = the next level, after LV_10 the menu), three
         /// ground and two elevated spawn points, a ground and an elevated spawn zone (each with a patrol zone), the arena
-        /// trigger at z 22 with two raised gates behind it (they drop on entry), the chest (the chest part's, at the
-        /// arena's price) and boss spawn points, the boss prefab, the WaveHUD on the HUD canvas and the teleport at the
-        /// exit (0, 0, 80). "Traps" (lv.Shared["TrapsParent"]) is made here if the traps part, built later, has none yet.
+        /// trigger at z 22 with two raised gates behind it (they drop on entry), the arena's chest (10 coins, the enemies
+        /// there pay it) and boss spawn points, the boss prefab, the WaveHUD on the HUD canvas and the teleport at the
+        /// exit (0, 0, 80). "Traps" (lv.Shared["TrapsParent"]) is made here for the traps part, built later.
         /// </summary>
-        static partial void BuildLevelFlow(Level lv)
+        static void BuildLevelFlow(Level lv)
         {
             int n = System.Array.IndexOf(Levels, lv.Name) + 1;
             GameObject light = Shared(lv, "SkeletonLightPrefab"), heavy = Shared(lv, "SkeletonHeavyPrefab"), archer = Shared(lv, "SkeletonArcherPrefab"),
-                chest = Shared(lv, "ChestPrefab"), boss;
+                chest, boss;
             using (Engine.Assets())
             {
                 boss = BossPrefab(lv, light);
-                if (chest != null) chest = ArenaChest(chest);
+                chest = ChestPrefab(10);
+                chest.name = "ArenaChest";
             }
-            if (!lv.Shared.ContainsKey("TrapsParent")) lv.Shared["TrapsParent"] = Kit.Obj("Traps").transform;
+            lv.Shared["TrapsParent"] = Kit.Obj("Traps").transform;
             Transform root = Kit.Obj("LevelFlow").transform;
 
             WaveSpawnZone Zone(string name, EnumSpawnType type, Vector3 at, Vector3 size)
@@ -63,9 +63,7 @@ namespace TheRebirthKnight.Host
                 Point("SpawnPoint_Elevated_2", EnumSpawnType.Elevated, new Vector3(18f, 0f, 62f)) });
 
             var trigger = Kit.Add<ArenaTrigger>("ArenaTrigger", root, new Vector3(0f, 1.5f, 22f));
-            var box = trigger.gameObject.AddComponent<BoxCollider>();
-            box.isTrigger = true;
-            box.size = new Vector3(100f, 3f, 2f);
+            Kit.Trigger(trigger.gameObject, new Vector3(100f, 3f, 2f));
             Kit.Set(lm, "_arenaTrigger", trigger);
             var gates = new ArenaGate[2];
             for (int i = 0; i < 2; i++)
@@ -88,12 +86,10 @@ namespace TheRebirthKnight.Host
             Kit.Set(lm, "_musicFadeDuration", 1f);
             Kit.Set(lm, "_musicTargetVolume", 0.8f);
 
-            BuildWaveHud(lv.Canvas != null ? lv.Canvas : Kit.Canvas("WaveCanvas"));
+            BuildWaveHud(lv.Canvas);
 
             var exit = Kit.Add<Teleport>("Teleport", root, ExitPosition + Vector3.up);
-            var exitBox = exit.gameObject.AddComponent<BoxCollider>();
-            exitBox.isTrigger = true;
-            exitBox.size = new Vector3(4f, 2f, 4f);
+            Kit.Trigger(exit.gameObject, new Vector3(4f, 2f, 4f));
         }
 
         /// <summary>The wave banner (title and name in a fading group), the progress bar and its dots, the chest notice.</summary>
@@ -114,17 +110,6 @@ namespace TheRebirthKnight.Host
             CanvasGroup notice = Kit.Panel("ChestNotice", t);
             Kit.Set(hud, "_chestNotifGroup", notice);
             Kit.Set(hud, "_chestNotifText", Kit.Text("ChestNoticeText", notice.transform));
-        }
-
-        /// <summary>The arena's chest: the chest part's prefab at a price the arena's enemies pay (10 coins).</summary>
-        static GameObject ArenaChest(GameObject prefab)
-        {
-            GameObject chest = Object.Instantiate(prefab);
-            chest.name = "ArenaChest";
-            Kit.Set(chest.GetComponent<ChestInteractable>(), "_cost", 10);
-            foreach (TMP_Text t in chest.GetComponentsInChildren<TMP_Text>(true))
-                if (t.name == "Chest_Hint") t.text = "[E] Открыть сундук — 10 монет";
-            return chest;
         }
 
         /// <summary>

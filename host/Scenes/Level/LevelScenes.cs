@@ -16,8 +16,6 @@ namespace TheRebirthKnight.Host
     {
         public string Name;
         public GameObject Player;
-        public Transform PlayerFeet;
-        public Camera Camera;
         /// <summary>The HUD's canvas; UI of other parts goes under it.</summary>
         public Transform Canvas;
         /// <summary>Whatever one part makes that another part needs (prefabs, managers), by name.</summary>
@@ -28,11 +26,22 @@ namespace TheRebirthKnight.Host
     {
         public static readonly Vector3 PlayerStart = new Vector3(0f, 0f, -40f);
 
-        static void Block(string name, Vector3 center, Vector3 size, int layer, Transform parent = null)
+        static GameObject Block(string name, Vector3 center, Vector3 size, int layer, Transform parent = null)
         {
             GameObject go = Kit.Obj(name, parent, center);
             go.layer = layer;
             go.AddComponent<BoxCollider>().size = size;
+            return go;
+        }
+
+        /// <summary>The A* object under <paramref name="env"/> with a walkable node graph, one node every 2 m.</summary>
+        static void Graph(Transform env, float x0, float x1, float z0, float z1)
+        {
+            var graph = new PointGraph();
+            for (float x = x0; x <= x1; x += 2f)
+                for (float z = z0; z <= z1; z += 2f)
+                    graph.AddNode(new Vector3(x, 0f, z));
+            Kit.Add<AstarPath>("AstarPath", env).graphs = new NavGraph[] { graph };
         }
 
         /// <summary>The level's ground and walls, and the walkable node graph laid over the ground (one node every 2 m).</summary>
@@ -45,15 +54,10 @@ namespace TheRebirthKnight.Host
             Block("Wall_West", new Vector3(-50.5f, 2.5f, 20f), new Vector3(1f, 6f, 142f), 0, env);
             Block("Wall_East", new Vector3(50.5f, 2.5f, 20f), new Vector3(1f, 6f, 142f), 0, env);
 
-            var astar = Kit.Add<AstarPath>("AstarPath", env);
-            var graph = new PointGraph();
-            for (float x = -48f; x <= 48f; x += 2f)
-                for (float z = -48f; z <= 88f; z += 2f)
-                    graph.AddNode(new Vector3(x, 0f, z));
-            astar.graphs = new NavGraph[] { graph };
+            Graph(env, -48f, 48f, -48f, 88f);
         }
 
-        /// <summary>The level's game objects, part by part (each part is a partial method in its own file).</summary>
+        /// <summary>The level's game objects, part by part (each part in its own file).</summary>
         static void BuildGameplay(string level)
         {
             var lv = new Level { Name = level };
@@ -66,14 +70,5 @@ namespace TheRebirthKnight.Host
             BuildExtras(lv);
             BuildStartFade(lv);
         }
-
-        static partial void BuildPlayer(Level lv);
-        static partial void BuildHud(Level lv);
-        static partial void BuildEnemies(Level lv);
-        static partial void BuildChestAndShop(Level lv);
-        static partial void BuildLevelFlow(Level lv);
-        static partial void BuildTraps(Level lv);
-        static partial void BuildExtras(Level lv);
-        static partial void BuildStartFade(Level lv);
     }
 }

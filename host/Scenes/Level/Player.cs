@@ -12,7 +12,7 @@ namespace TheRebirthKnight.Host
         /// above the capsule's bottom for the ground ray, and at eye height the view: the Main Camera with the
         /// Cinemachine camera beside it and the crossbow under it, its muzzle on the view's axis.
         /// </summary>
-        static partial void BuildPlayer(Level lv)
+        static void BuildPlayer(Level lv)
         {
             GameObject player = Kit.Obj("Player", null, PlayerStart);
             player.tag = "Player";
@@ -34,10 +34,7 @@ namespace TheRebirthKnight.Host
 
             GameObject bow = Kit.Obj("Crossbow", cam.transform, new Vector3(0f, -0.15f, 0.3f));
             var crossbow = bow.AddComponent<Crossbow>();
-            var anim = bow.AddComponent<Animator>();
-            anim.runtimeAnimatorController = new RuntimeAnimatorController(
-                new AnimationClip { name = "Base", length = 1f }, new AnimationClip { name = "Shoot", length = 0.3f },
-                new AnimationClip { name = "IsReloading", length = 2f });
+            var anim = Kit.Animator(bow, ("Base", 1f), ("Shoot", 0.3f), ("IsReloading", 2f));
             Kit.Set(crossbow, "_weaponData", Data.Crossbow());
             Kit.Set(crossbow, "_muzzlePoint", Kit.Obj("Muzzle", bow.transform, new Vector3(0f, 0.15f, 0.4f)).transform);
             Kit.Set(crossbow, "_animator", anim);
@@ -46,11 +43,9 @@ namespace TheRebirthKnight.Host
             Kit.Set(pc, "_weapon", crossbow);
             Kit.Set(pc, "_mainCamera", vcam);
             Kit.Set(pc, "_playerTransform", feet);
-            Kit.Set(pc, "_groundMask", (LayerMask)(1 << GroundLayer));
+            Kit.Set(pc, "_groundMask", Mask(GroundLayer));
 
             lv.Player = player;
-            lv.PlayerFeet = feet;
-            lv.Camera = cam;
         }
     }
 }

@@ -5,7 +5,7 @@ namespace TheRebirthKnight.Host
     public static partial class Scenes
     {
         /// <summary>The level start: a black screen over everything fades out, a door closes after a short delay.</summary>
-        static partial void BuildStartFade(Level lv)
+        static void BuildStartFade(Level lv)
         {
             Transform canvas = Kit.Canvas("FadeCanvas");
             var fade = Kit.Add<GameStartFadeOut>("GameStartFadeOut", canvas);

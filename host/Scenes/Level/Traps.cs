@@ -8,21 +8,26 @@ namespace TheRebirthKnight.Host
         static T Trap<T>(string name, Transform parent, Vector3 at, Vector3 size) where T : TrapBase
         {
             GameObject go = Kit.Obj(name, parent, at);
-            BoxCollider box = go.AddComponent<BoxCollider>();
-            box.size = size;
-            box.center = new Vector3(0f, size.y * 0.5f, 0f);
-            box.isTrigger = true;
+            Kit.Trigger(go, size, new Vector3(0f, size.y * 0.5f, 0f));
             return go.AddComponent<T>();
+        }
+
+        /// <summary>A spike trap (levels and tutorial): a 3×1×3 m trigger, 10 damage, its animator.</summary>
+        static SpikeTrap Spikes(string name, Transform parent, Vector3 at, float cooldown)
+        {
+            var spikes = Trap<SpikeTrap>(name, parent, at, new Vector3(3f, 1f, 3f));
+            Kit.Set(spikes, "stats", Data.TrapStats("Spikes", 10f, cooldown, Kit.Clip("SpikeHit", 0.5f)));
+            Kit.Set(spikes, "_animator", spikes.gameObject.AddComponent<Animator>());
+            return spikes;
         }
 
         /// <summary>
         /// Traps west of the start (x -40..-20, z -40..0), south to north: spikes, pendulum, fire, lava; the barrel
-        /// spawner over a spot at (-38, 0, -40) (due west of the start). All under "Traps" (lv.Shared["TrapsParent"], LevelManager's _trapsParent).
+        /// spawner over a spot at (-38, 0, -40) (due west of the start). All under the level flow's "Traps" (lv.Shared["TrapsParent"]).
         /// </summary>
-        static partial void BuildTraps(Level lv)
+        static void BuildTraps(Level lv)
         {
-            Transform traps = lv.Shared.TryGetValue("TrapsParent", out object tp) ? (Transform)tp : Kit.Obj("Traps").transform;
-            lv.Shared["TrapsParent"] = traps;
+            var traps = (Transform)lv.Shared["TrapsParent"];
 
             BurnEffect burn;
             ParticleSystem bubbles;
@@ -37,9 +42,7 @@ namespace TheRebirthKnight.Host
                 barrel.AddComponent<ExplosiveBarrel>();
             }
 
-            var spikes = Trap<SpikeTrap>("SpikeTrap", traps, new Vector3(-25f, 0f, -36f), new Vector3(3f, 1f, 3f));
-            Kit.Set(spikes, "stats", Data.TrapStats("Spikes", 10f, 1.5f));
-            Kit.Set(spikes, "_animator", spikes.gameObject.AddComponent<Animator>());
+            Spikes("SpikeTrap", traps, new Vector3(-25f, 0f, -36f), 1.5f);
 
             // The pivot hangs 5 m up; the blade (trigger and trap) swings under it around the pivot's z axis.
             Transform pivot = Kit.Obj("PendulumPivot", traps, new Vector3(-25f, 5f, -28f)).transform;
@@ -55,7 +58,7 @@ namespace TheRebirthKnight.Host
             Kit.Set(fire, "burnEffectPrefab", burn);
 
             var lava = Trap<LavaTrap>("LavaTrap", traps, new Vector3(-25f, -0.5f, -12f), new Vector3(4f, 3f, 4f));
-            Kit.Set(lava, "stats", Data.TrapStats("Lava", 20f, 1f, effect: bubbles));
+            Kit.Set(lava, "stats", Data.TrapStats("Lava", 20f, 1f, Kit.Clip("LavaHit", 0.5f), effect: bubbles));
             Kit.Set(lava, "lavaDamage", 20f);
             Kit.Set(lava, "burnDuration", 3f);
             Kit.Set(lava, "burnDamageMultiplier", 0.1f);

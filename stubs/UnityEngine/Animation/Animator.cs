@@ -5,15 +5,11 @@ namespace UnityEngine
 {
     public class Animator : Behaviour
     {
-        static readonly List<Animator> _all = new List<Animator>();
-        static Animator()
+        /// <summary>Run by the engine every frame after coroutines: every live, enabled animator moves on.</summary>
+        internal static void UpdateAll()
         {
-            Engine.SystemsUpdate += () =>
-            {
-                _all.RemoveAll(a => a == null);
-                foreach (Animator a in _all.ToArray())
-                    if (a.enabled && a.IsLive) a.Advance(Time.deltaTime);
-            };
+            foreach (Animator a in Engine.FindAll(typeof(Animator)))
+                if (a.enabled) a.Update(Time.deltaTime);
         }
 
         readonly Dictionary<string, bool> _bools = new Dictionary<string, bool>();
@@ -24,8 +20,6 @@ namespace UnityEngine
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
 
-        void Awake() => _all.Add(this);
-        void OnDestroy() => _all.Remove(this);
         // Unity resets a disabled animator to its default state and parameters.
         void OnDisable() { _state = _next = null; _pendingSet = false; _bools.Clear(); }
 
@@ -37,9 +31,9 @@ namespace UnityEngine
             return (int)h;
         }
 
-        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
+        public void Play(string stateName, int layer, float normalizedTime)
             => Queue(Find(n => n == stateName), normalizedTime, 0f);
-        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
+        public void Play(int stateNameHash, int layer, float normalizedTime)
             => Queue(Find(n => StringToHash(n) == stateNameHash), normalizedTime, 0f);
         public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f)
         {
@@ -75,18 +69,16 @@ namespace UnityEngine
         }
 
         static float Length(AnimationClip c) => Mathf.Max(c.length, 1e-4f);
-        static AnimatorStateInfo Info(AnimationClip c, float t) => c == null ? default : new AnimatorStateInfo(c.name, t, c.length);
+        static AnimatorStateInfo Info(AnimationClip c, float t) => c == null ? default : new AnimatorStateInfo(c.name, t);
 
         /// <summary>Applies a pending Play/cross-fade, then moves time on by deltaTime × speed (Animator.Update).</summary>
-        public void Update(float deltaTime) => Advance(deltaTime);
-
-        internal void Advance(float deltaTime)
+        public void Update(float deltaTime)
         {
             Default();
             if (_pendingSet)
             {
                 _pendingSet = false;
-                float t = float.IsNegativeInfinity(_pendingTime) ? (_pending == _state && _next == null ? _time : 0f) : _pendingTime;
+                float t = _pendingTime;
                 if (_pendingFade > 0f && _state != null) { _next = _pending; _nextTime = t; _fadeLeft = _pendingFade; }
                 else { _state = _pending; _time = t; _next = null; }
             }
@@ -101,13 +93,12 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         readonly string _name;
-        internal AnimatorStateInfo(string name, float normalizedTime, float length)
+        internal AnimatorStateInfo(string name, float normalizedTime)
         {
-            _name = name; this.normalizedTime = normalizedTime; this.length = length; shortNameHash = Animator.StringToHash(name);
+            _name = name; this.normalizedTime = normalizedTime; shortNameHash = Animator.StringToHash(name);
         }
         /// <summary>Time in the state in clip lengths; keeps growing past 1.</summary>
         public float normalizedTime { get; }
-        public float length { get; }
         public int shortNameHash { get; }
         public bool IsName(string name) => _name != null && (name == _name || name == "Base Layer." + _name);
     }

@@ -49,7 +49,7 @@ namespace UnityEngine
         public static bool fullScreen { get; set; } = true;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
         public static Resolution currentResolution => new Resolution { width = width, height = height };
-        public static Resolution[] resolutions { get; set; } =
+        public static Resolution[] resolutions { get; } =
         {
             new Resolution { width = 1280, height = 720 }, new Resolution { width = 1600, height = 900 },
             new Resolution { width = 1920, height = 1080 }, new Resolution { width = 2560, height = 1440 }

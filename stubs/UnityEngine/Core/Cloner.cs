@@ -36,7 +36,6 @@ namespace UnityEngine
             if (parent != null) root.transform.SetParent(parent, false);
             else root.SetSceneRecursive(Engine.SceneForNewObject());
             if (position.HasValue) { root.transform.position = position.Value; root.transform.rotation = rotation.Value; }
-            root._activeSelf = source.activeSelf;
             if (root._scene != null && root._scene.messagesOn) Engine.Activate(root);
             return map[original];
         }

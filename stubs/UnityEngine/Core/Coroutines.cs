@@ -25,7 +25,7 @@ namespace UnityEngine
         object _wait;
         float _until;
         internal int lastFrame = -1;
-        public bool done { get; private set; }
+        internal bool done { get; private set; }
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; _stack.Push(routine); }
         internal void Stop() { done = true; _stack.Clear(); }

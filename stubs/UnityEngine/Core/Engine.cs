@@ -32,10 +32,6 @@ namespace UnityEngine
 
         internal static readonly SceneData DontDestroyScene = new SceneData("DontDestroyOnLoad") { isLoaded = true, messagesOn = true };
         internal static SceneData ActiveScene { get; set; }
-        /// <summary>Runs once per fixed step after FixedUpdate (physics).</summary>
-        internal static event Action PhysicsStep;
-        /// <summary>Runs every frame after coroutines (tweens, animators, audio, video, agents).</summary>
-        internal static event Action SystemsUpdate;
 
         // ── host API ───────────────────────────────────────────
         public static void RegisterScene(string name, Action build) => _builders[name] = build;
@@ -57,6 +53,8 @@ namespace UnityEngine
             Application.quitRequested = false;
             Input.Reset();
             Random.Reset();
+            DG.Tweening.Tween.Reset();
+            Lean.Pool.LeanPool.Reset();
         }
 
         public static void Frame()
@@ -75,7 +73,7 @@ namespace UnityEngine
                 _fixedAccumulator -= Time.FrameLength;
                 Time.deltaTime = Time.FrameLength;
                 Broadcast("FixedUpdate");
-                PhysicsStep?.Invoke();
+                Physics.Step();
                 Time.deltaTime = dt;
             }
             Broadcast("Update");
@@ -85,7 +83,12 @@ namespace UnityEngine
                 else c.Step();
             }
             _coroutines.RemoveAll(c => c.done);
-            SystemsUpdate?.Invoke();
+            // tweens, animators, video, agents, delayed despawns, in this order (a sound ends by the clock)
+            DG.Tweening.Tween.UpdateAll();
+            Animator.UpdateAll();
+            Video.VideoPlayer.UpdateAll();
+            Pathfinding.FollowerEntity.UpdateAll();
+            Lean.Pool.LeanPool.Update();
             Broadcast("LateUpdate");
             RunDestroys();
             foreach (var (op, load) in _asyncLoads.ToArray())

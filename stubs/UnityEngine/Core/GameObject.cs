@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -108,16 +107,9 @@ namespace UnityEngine
             bool received = false;
             foreach (Component c in _components.ToArray())
             {
-                if (!(c is MonoBehaviour)) continue;
-                for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-                {
-                    MethodInfo m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                        .FirstOrDefault(mi => mi.Name == methodName && mi.GetParameters().Length <= 1);
-                    if (m == null) continue;
-                    m.Invoke(c, m.GetParameters().Length == 1 ? new[] { value } : null);
-                    received = true;
-                    break;
-                }
+                if (!(c is MonoBehaviour) || Engine.FindMessage(c.GetType(), methodName, 1) == null) continue;
+                Engine.Call(c, methodName, value);
+                received = true;
             }
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");

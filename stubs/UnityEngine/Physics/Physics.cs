@@ -26,12 +26,11 @@ namespace UnityEngine
 
     public static class Physics
     {
-        const float Eps = 1e-3f;
+        internal const float Eps = 1e-3f;
         internal static readonly List<Collider> Colliders = new List<Collider>();
         internal static readonly List<Rigidbody> Bodies = new List<Rigidbody>();
         static Dictionary<(int, int), (Collider a, Collider b, bool trigger)> _pairs = new Dictionary<(int, int), (Collider, Collider, bool)>();
 
-        static Physics() => Engine.PhysicsStep += Step;
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
@@ -133,7 +132,7 @@ namespace UnityEngine
         }
 
         // ── step ───────────────────────────────────────────────
-        static void Step()
+        internal static void Step()
         {
             Colliders.RemoveAll(c => c._destroyed);
             Bodies.RemoveAll(b => b._destroyed);

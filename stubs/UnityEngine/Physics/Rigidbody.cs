@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force, Acceleration, Impulse }
+    public enum ForceMode { Acceleration, Impulse }
 
     public class Collision
     {
@@ -18,20 +18,18 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
-        const float Eps = 1e-3f;
         public float mass = 1f;
         public bool isKinematic;
         public Vector3 linearVelocity;
         public Vector3 angularVelocity;
-        Vector3 _force, _accel;
+        Vector3 _accel;
 
         void Awake() => Physics.Bodies.Add(this);
 
         public void AddForce(Vector3 force, ForceMode mode)
         {
             if (isKinematic) return;
-            if (mode == ForceMode.Force) _force += force;
-            else if (mode == ForceMode.Acceleration) _accel += force;
+            if (mode == ForceMode.Acceleration) _accel += force;
             else linearVelocity += force / mass;
         }
 
@@ -39,8 +37,8 @@ namespace UnityEngine
         internal void Step(float dt, List<Collider> live)
         {
             linearVelocity += Physics.gravity * dt;
-            linearVelocity += (_force / mass + _accel) * dt;
-            _force = _accel = Vector3.zero;
+            linearVelocity += _accel * dt;
+            _accel = Vector3.zero;
             if (angularVelocity.sqrMagnitude > 0f)
                 transform.rotation = Quaternion.AngleAxis(angularVelocity.magnitude * Mathf.Rad2Deg * dt, angularVelocity) * transform.rotation;
 
@@ -66,7 +64,7 @@ namespace UnityEngine
                     {
                         if (!Across(lo, hi, w, (i + 1) % 3) || !Across(lo, hi, w, (i + 2) % 3)) continue;
                         float gap = d > 0f ? Physics.At(w.min, i) - Physics.At(hi, i) : Physics.At(w.max, i) - Physics.At(lo, i);
-                        if (d > 0f ? gap < -Eps || gap >= d : gap > Eps || gap <= d) continue; // already inside, or out of reach
+                        if (d > 0f ? gap < -Physics.Eps || gap >= d : gap > Physics.Eps || gap <= d) continue; // already inside, or out of reach
                         d = d > 0f ? Math.Max(gap, 0f) : Math.Min(gap, 0f);
                         blocked = true;
                     }
@@ -79,6 +77,6 @@ namespace UnityEngine
 
         // Overlap along axis k, not counting surfaces that only touch.
         static bool Across(Vector3 lo, Vector3 hi, Bounds w, int k) =>
-            Physics.At(lo, k) < Physics.At(w.max, k) - Eps && Physics.At(hi, k) > Physics.At(w.min, k) + Eps;
+            Physics.At(lo, k) < Physics.At(w.max, k) - Physics.Eps && Physics.At(hi, k) > Physics.At(w.min, k) + Physics.Eps;
     }
 }

@@ -16,14 +16,12 @@ namespace UnityEngine.Video
     {
         const double FrameRate = 30.0;
         static readonly List<VideoPlayer> _playing = new List<VideoPlayer>();
-        static VideoPlayer()
+        /// <summary>Run by the engine every frame after coroutines: playing videos move on in real time.</summary>
+        internal static void UpdateAll()
         {
-            Engine.SystemsUpdate += () =>
-            {
-                foreach (VideoPlayer p in _playing.ToArray())
-                    if (p == null || !p.IsLive) _playing.Remove(p);
-                    else p.Advance(Time.unscaledDeltaTime);
-            };
+            foreach (VideoPlayer p in _playing.ToArray())
+                if (p == null || !p.IsLive) _playing.Remove(p);
+                else p.Advance(Time.unscaledDeltaTime);
         }
 
         double _time;
@@ -67,7 +65,6 @@ namespace UnityEngine.Video
 
         void Advance(float dt)
         {
-            if (!enabled) return;
             _time += dt;
             if (clip == null || _time < clip.length) return;
             if (isLooping) _time -= clip.length;
