@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace TheRebirthKnight.Host
 {
-    /// <summary>Level data: each level's LevelSO (short waves, music sets, next scene).</summary>
+    /// <summary>Level data: each level's LevelSO (short waves, music sets, no next scene: the exit teleport leads on).</summary>
     public static partial class Data
     {
         public static WaveEnemyGroup Group(string name, EnumSpawnType type, SpawnMode mode, int count, GameObject prefab)
@@ -17,7 +17,7 @@ namespace TheRebirthKnight.Host
         /// points still free, starting while the first wave lives, then the chest; heavies in the ground zone, then the
         /// boss. Later levels bring more. Battle music (3 tracks) and cleared music (2) for the music source.
         /// </summary>
-        public static LevelSO Level(int n, GameObject light, GameObject heavy, GameObject archer, string next)
+        public static LevelSO Level(int n, GameObject light, GameObject heavy, GameObject archer)
         {
             var so = ScriptableObject.CreateInstance<LevelSO>();
             so.name = $"LV_{n:00}_LevelSO";
@@ -32,7 +32,7 @@ namespace TheRebirthKnight.Host
                     Group("Пехота", EnumSpawnType.Ground, SpawnMode.Point, 2, light)),
                 Wave("Король скелетов", "Финал", false, true, Group("Тяжёлые", EnumSpawnType.Ground, SpawnMode.Zone, 1 + more, heavy)),
             };
-            so.nextScene = next;
+            so.nextScene = "";
             return so;
         }
     }

@@ -120,10 +120,15 @@ namespace TheRebirthKnight
             StartCoroutine(NextLevelSequence());
         }
 
-        public void StartGame() => StartCoroutine(StartGameSequence());
+        public void StartGame()
+        {
+            _currentLevelIndex = -1;
+            StartCoroutine(StartGameSequence());
+        }
 
         public void StartNextLevel()
         {
+            _currentLevelIndex = 0;
             SceneManager.LoadScene(_historyScene);
         }
 
@@ -173,6 +178,7 @@ namespace TheRebirthKnight
 
             yield return SceneManager.LoadSceneAsync(
                 nextLevel, LoadSceneMode.Additive);
+            SceneManager.SetActiveScene(SceneManager.GetSceneByName(nextLevel));
 
             // 3. Уведомляем системы что сцена загружена
             NotifySceneLoaded();

@@ -355,7 +355,6 @@ namespace TheRebirthKnight
             // Cleared only after the loop, because a HashSet cannot change while it is being
             // enumerated.
             _bossMinions.Clear();
-            LeanPool.Despawn(_bossPrefab, 0);
             _bossIsDead = true;
             StartCoroutine(CompleteLevel());
         }

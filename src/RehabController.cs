@@ -17,9 +17,9 @@ namespace TheRebirthKnight
 
         private IEnumerator FullInitialization()
         {
-            // Rehab is entered before the teleport and HUD refresh, so the HUD reads the state
-            // after the switch. PlayerManager and HUDManager instances must already exist.
-            PlayerManager.Instance.EnterRehab();
+            // The state is reset before the teleport and HUD refresh, so the HUD reads the state
+            // after the reset. PlayerManager and HUDManager instances must already exist.
+            PlayerManager.Instance.ResetState();
 
             TeleportPlayer();
 

@@ -163,7 +163,13 @@ namespace TheRebirthKnight.Tests
             host.Wait(1.2f);
             Assert.Equal(Done, Play.Find<Image>("Dot_2").color);
             host.Wait(2f);
+            Assert.True(Lm.IsCompleted);
+            Assert.StartsWith("scenes: LV_01 (active LV_01)", host.Execute("screen"));
+            Assert.DoesNotContain(host.Log, l => l.StartsWith("[error]"));
+            PlayerAt(Scenes.ExitPosition);
+            host.Wait(0.5f);
             Assert.StartsWith("scenes: LV_02 (active LV_02)", host.Execute("screen"));
+            Assert.Single(host.Log, l => l.StartsWith("[Bootstrap] Уровень 2 загружен"));
         }
 
         [Fact]

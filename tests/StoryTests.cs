@@ -28,26 +28,53 @@ namespace TheRebirthKnight.Tests
             }
             else host.Wait(30f);
             host.Wait(0.2f);
-            Assert.StartsWith("scenes: LV_Skeletons_Dungeon, LV_01_Gameplay (active LV_Skeletons_Dungeon)", host.Execute("screen"));
+            Assert.StartsWith("scenes: LV_01, LV_Skeletons_Dungeon (active LV_01)", host.Execute("screen"));
             Vector3 start = Play.Find<PlayerController>().transform.position;
             host.Execute("key W 1");
             Assert.True(Play.Find<PlayerController>().transform.position.z > start.z + 1f);
         }
 
         [Fact]
-        public void RehabResetsToTheFirstHeroMovesThePlayerToItsSpawnAndGoesOnToEndGame()
+        public void TheStoryRouteLeadsFromTheTutorialThroughTheHistoryIntoLevelOneAndItsExitsOnOnce()
         {
             GameHost host = Play.Menu();
+            host.Execute("click Play_Button");
+            host.Execute("click Yes_Button");
+            host.Wait(1f);
+            PlayerController.Instance.transform.position = new Vector3(0f, 0f, 35.5f);
+            host.Execute("key W 0.3");
+            host.Wait(3f);
+            host.Execute("key Space 3.1");
+            host.Wait(0.5f);
+            for (int n = 2; n <= 3; n++)
+            {
+                PlayerController.Instance.transform.position = Scenes.ExitPosition;
+                host.Wait(0.5f);
+                Assert.StartsWith($"scenes: LV_Skeletons_Dungeon, LV_{n:00} (active LV_{n:00})", host.Execute("screen"));
+                Assert.Single(host.Log, l => l.StartsWith($"[Bootstrap] Уровень {n} загружен: LV_{n:00}"));
+                Assert.Single(Object.FindObjectsByType<PlayerController>(FindObjectsSortMode.None));
+            }
+            Assert.DoesNotContain(host.Log, l => l.Contains("LV_Rehab") || l.StartsWith("[Bootstrap] Уровень 1"));
+        }
+
+        [Fact]
+        public void RehabAfterAnEarlierRunResetsToTheFirstHeroAtItsSpawnAndItsTeleportLeadsIntoLevelOne()
+        {
+            GameHost host = Play.Level();
+            host.Execute("key Escape");
+            host.Execute("click MainMenu_Button");
+            host.Wait(0.5f);
             PlayerManager.Instance.Current.currentHealth = 10f;
             host.Execute("click Rehab_Button");
-            PlayerController player = null;
-            for (int i = 0; i < 20 && player == null; i++) { host.Frames(1); player = Play.Find<PlayerController>(); }
-            Assert.NotNull(player);
             host.Wait(0.5f);
-            Assert.Equal(new Vector3(0f, 0f, -30f), player.transform.position);
-            Assert.Equal(100f, PlayerManager.Instance.Current.currentHealth);
-            Assert.Contains("[Bootstrap] Rehab загружен → ждём телепорт игрока", host.Log);
-            Assert.StartsWith("scenes: LV_EndGame (", host.Execute("screen"));
+            Assert.Equal("Player: (0.00, 0.00, -30.00)", host.Execute("where Player"));
+            Assert.Equal("hpText: 100 / 100", host.Line("hpText"));
+            Assert.StartsWith("scenes: LV_Rehab (active LV_Rehab)", host.Execute("screen"));
+            host.Execute("key W 1");
+            host.Wait(0.5f);
+            Assert.Contains("[Bootstrap] Выгружена сцена: LV_Rehab", host.Log);
+            Assert.Contains("[Bootstrap] Уровень 1 загружен: LV_01", host.Log);
+            Assert.StartsWith("scenes: LV_01 (active LV_01)", host.Execute("screen"));
         }
 
         [Fact]

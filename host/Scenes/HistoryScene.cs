@@ -5,7 +5,7 @@ namespace TheRebirthKnight.Host
 {
     public static partial class Scenes
     {
-        /// <summary>The story screen: a video plays while the dungeon and the first gameplay scene load behind it.</summary>
+        /// <summary>The story screen: a video plays while the first level and the dungeon's art scene load behind it.</summary>
         static void BuildHistory()
         {
             Transform canvas = Kit.Canvas("HistoryCanvas");
@@ -16,8 +16,8 @@ namespace TheRebirthKnight.Host
             Kit.Set(loader, "_hintText", Kit.Text("HintText", canvas));
             Kit.Set(loader, "_holdFillImage", Kit.Image("HoldFill", canvas, true, 0f));
             Kit.Set(loader, "_historySceneName", History);
-            Kit.Set(loader, "_mainLevelScene", Dungeon);
-            Kit.Set(loader, "_gameplayScene", Gameplay);
+            Kit.Set(loader, "_mainLevelScene", Levels[0]);
+            Kit.Set(loader, "_gameplayScene", Dungeon);
             Kit.Set(loader, "_videoPlayer", video);
         }
     }

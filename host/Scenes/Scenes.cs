@@ -10,8 +10,8 @@ namespace TheRebirthKnight.Host
         public const string Tutorial = "LV_Tutorial";
         public static readonly string[] Levels = { "LV_01", "LV_02", "LV_03", "LV_04", "LV_05", "LV_06", "LV_07", "LV_08", "LV_09", "LV_10" };
 
+        /// <summary>The dungeon's art scene, loaded beside the first level by the story screen: art is not rebuilt, so it is empty.</summary>
         public const string Dungeon = "LV_Skeletons_Dungeon";
-        public const string Gameplay = "LV_01_Gameplay";
         public const string EndGame = "LV_EndGame";
         public const string History = "LV_History_01";
         public const string Rehab = "LV_Rehab";
@@ -29,8 +29,7 @@ namespace TheRebirthKnight.Host
             Engine.RegisterScene(Menu, BuildMenu);
             Engine.RegisterScene(Tutorial, BuildTutorial);
             foreach (string level in Levels) Engine.RegisterScene(level, () => { BuildEnvironment(); BuildGameplay(level); });
-            Engine.RegisterScene(Dungeon, BuildEnvironment);
-            Engine.RegisterScene(Gameplay, () => BuildGameplay(Levels[0]));
+            Engine.RegisterScene(Dungeon, () => { });
             Engine.RegisterScene(EndGame, BuildEndGame);
             Engine.RegisterScene(History, BuildHistory);
             Engine.RegisterScene(Rehab, BuildRehab);

@@ -11,7 +11,7 @@ namespace TheRebirthKnight.Host
         static GameObject Shared(Level lv, string key) => lv.Shared.TryGetValue(key, out object o) ? o as GameObject ?? (o as Component)?.gameObject : null;
 
         /// <summary>
-        /// The level's flow: LevelManager with this level's LevelSO (next = the next level, after LV_10 the menu), three
+        /// The level's flow: LevelManager with this level's LevelSO (no next scene: the exit teleport leads on), three
         /// ground and two elevated spawn points, a ground and an elevated spawn zone (each with a patrol zone), the arena
         /// trigger at z 22 with two raised gates behind it (they drop on entry), the arena's chest (10 coins, the enemies
         /// there pay it) and boss spawn points, the boss prefab, the WaveHUD on the HUD canvas and the teleport at the
@@ -51,7 +51,7 @@ namespace TheRebirthKnight.Host
             }
 
             var lm = Kit.Add<LevelManager>("LevelManager", root);
-            Kit.Set(lm, "_levelData", Data.Level(n, light, heavy, archer, n < Levels.Length ? Levels[n] : Menu));
+            Kit.Set(lm, "_levelData", Data.Level(n, light, heavy, archer));
             Kit.Set(lm, "_spawnZones", new[] {
                 Zone("SpawnZone_Ground", EnumSpawnType.Ground, ArenaCenter, new Vector3(16f, 2f, 12f)),
                 Zone("SpawnZone_Elevated", EnumSpawnType.Elevated, new Vector3(0f, 0f, 64f), new Vector3(24f, 2f, 4f)) });
