@@ -193,7 +193,8 @@ namespace TheRebirthKnight
             if (clip == null) return;
             AudioSource src = GetFreeSFXSource();
             // The source follows the target until ReturnToPool reparents it. Destroying the target
-            // before then also destroys this pooled source as its child.
+            // before then also destroys this pooled source as its child; GetFreeSFXSource makes
+            // that slot again.
             src.transform.SetParent(parent);
             src.transform.localPosition = Vector3.zero;
             src.spatialBlend = 1f;
@@ -280,6 +281,7 @@ namespace TheRebirthKnight
         private IEnumerator ReturnToPool(AudioSource src, float delay)
         {
             yield return new WaitForSeconds(delay);
+            if (src == null) yield break;
             src.transform.SetParent(transform);
             src.Stop();
             src.clip = null;
@@ -288,9 +290,12 @@ namespace TheRebirthKnight
         private AudioSource GetFreeSFXSource()
         {
             // A source is free when it isn't playing. When all are busy, slot 0 is taken over and
-            // its current sound is cut.
-            foreach (AudioSource src in _sfxPool)
-                if (!src.isPlaying) return src;
+            // its current sound is cut. A slot destroyed with the object it followed is made again.
+            for (int i = 0; i < _sfxPool.Count; i++)
+            {
+                if (_sfxPool[i] == null) _sfxPool[i] = CreateSource($"SFX_{i}", "SFX");
+                if (!_sfxPool[i].isPlaying) return _sfxPool[i];
+            }
 
             Debug.LogWarning("[AudioManager] SFX пул заполнен!");
             return _sfxPool[0];

@@ -137,6 +137,8 @@ namespace TheRebirthKnight
             UIFocusService.Release("shop");
             UIFocusService.Release("pause");
             UIFocusService.Release("chest");
+            AudioManager.Instance?.StopMusic();
+            AudioManager.Instance?.StopAmbience();
             SceneManager.LoadScene(_menuScene);
             Cursor.lockState = CursorLockMode.None;
             Cursor.visible = true;

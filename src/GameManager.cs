@@ -107,6 +107,8 @@ namespace TheRebirthKnight
             // loading, and the "pause" focus TogglePause requested is released with it.
             UIFocusService.Release("pause");
             Time.timeScale = 1;
+            AudioManager.Instance?.StopMusic();
+            AudioManager.Instance?.StopAmbience();
             SceneManager.LoadScene("LV_MainMenu");
         }
 

@@ -104,6 +104,41 @@ namespace TheRebirthKnight.Tests
         }
 
         [Fact]
+        public void GoingBackToTheMenuStopsTheLevelMusicAndAmbience()
+        {
+            GameHost host = Play.Menu();
+            foreach (string button in new[] { "MainMenu_Button", "Quit_Button" })
+            {
+                host.Execute("click Play_Button");
+                host.Execute("click No_Button");
+                Assert.True(host.Until(() => Playing(host, "Audio_Music: Music_LV_01 0.80").Length == 1, 3f));
+                host.Execute("key Escape");
+                host.Execute("click " + button);
+                host.Wait(1.1f);
+                Assert.Empty(Playing(host, "Audio_Music"));
+                Assert.Empty(Playing(host, "Audio_Ambience"));
+                Assert.Single(Playing(host, "MenuMusic"));
+            }
+        }
+
+        [Fact]
+        public void PoolSourcesDestroyedWithTheLevelAreMadeAgain()
+        {
+            GameHost host = Play.Level();
+            Assert.Single(Playing(host, "Spawn_Attached"));
+            host.Execute("key Escape");
+            host.Execute("click MainMenu_Button");
+            host.Wait(0.5f);
+            host.Execute("click Play_Button");
+            host.Execute("click No_Button");
+            host.Wait(1f);
+            host.Execute("key Mouse0");
+            Assert.Single(Playing(host, "Spawn_Attached"));
+            Assert.Single(Playing(host, "CrossbowShot"));
+            Assert.DoesNotContain(host.Log, l => l.Contains("disabled audio source"));
+        }
+
+        [Fact]
         public void PlayerStepsJumpsAndHurtsAndSpawnersPlay()
         {
             GameHost host = Play.Level();
