@@ -302,14 +302,15 @@ namespace TheRebirthKnight
         }
 
         /// <summary>
-        /// Order matters: show the new character's stats, open the paused intro screen, then reset
-        /// the panel to the following heir (it hides if there is none).
+        /// Order matters, as in Start: reset the panel to the following heir (it hides if there is
+        /// none), then show the new character's stats, whose UpdateScore writes the carried score
+        /// into the panel, then open the paused intro screen.
         /// </summary>
         private void OnHeirActivated(CharacterRuntimeData heir)
         {
+            InitHeirPanel();
             UpdateAll(heir);
             OpenHeirScreen(heir);
-            InitHeirPanel();
         }
 
         private void OpenHeirScreen(CharacterRuntimeData heir)

@@ -169,6 +169,7 @@ namespace TheRebirthKnight.Tests
             Assert.Equal(1f, Time.timeScale);
             Assert.Null(h.Line("heirScreenName"));
             Assert.Equal("characterNameText: Наследник", h.Line("characterNameText"));
+            Assert.Equal("heirProgressText: 300 / 400", h.Line("heirProgressText")); // the carried score
 
             PlayerController.Instance.TakeDamage(999f);
             h.Wait(0.1f);
