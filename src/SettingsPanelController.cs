@@ -53,6 +53,7 @@ namespace TheRebirthKnight
             // setters, so it never writes back to settings.
             InitTabs();
             InitResolutions();
+            InitFrameRate();
             BindControls();
             LoadSettings();
             ShowTab(0);
@@ -96,6 +97,8 @@ namespace TheRebirthKnight
 
             _leftButton.onClick.AddListener(() => ShiftResolution(-1));
             _rightButton.onClick.AddListener(() => ShiftResolution(+1));
+            _fpsLeftButton.onClick.AddListener(() => ShiftFrameRate(-1));
+            _fpsRightButton.onClick.AddListener(() => ShiftFrameRate(+1));
             _vsyncToggle.onValueChanged.AddListener(ApplyVSync);
         }
 
@@ -222,7 +225,7 @@ namespace TheRebirthKnight
         {
             // With vSyncCount above 0, Unity ignores targetFrameRate, so the frame-rate arrows are
             // turned off. With VSync off, they follow the ends of the list.
-            QualitySettings.vSyncCount = enabled ? 1 : 0;
+            SettingsManager.Instance?.SetVSync(enabled);
             _fpsLeftButton.interactable = !enabled;
             _fpsRightButton.interactable = !enabled && _fpsIndex < FrameRates.Length - 1;
             _fpsLeftButton.interactable = !enabled && _fpsIndex > 0;

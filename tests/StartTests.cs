@@ -83,6 +83,13 @@ namespace TheRebirthKnight.Tests
             host.Execute("click Graphics_Tab");
             host.Execute("click Resolution_Right");
             Assert.Equal("Resolution_Label: 2560 × 1440", host.Line("Resolution_Label"));
+            Assert.Equal("Fps_Label: 60 FPS", host.Line("Fps_Label"));
+            host.Execute("click Fps_Left");
+            Assert.Equal("Fps_Label: 30 FPS", host.Line("Fps_Label"));
+            host.Execute("click Fps_Right");
+            host.Execute("click Fps_Right");
+            Assert.Equal("Fps_Label: 144 FPS", host.Line("Fps_Label"));
+            Assert.Equal(144, Application.targetFrameRate);
             host.Execute("toggle VSync_Toggle off");
             Assert.Equal(0, QualitySettings.vSyncCount);
             host.Execute("click Close_Button");
@@ -92,6 +99,8 @@ namespace TheRebirthKnight.Tests
             host = Play.Menu(data);
             host.Execute("click Settings_Button");
             Assert.Equal("Master_Value: 50%", host.Line("Master_Value"));
+            host.Execute("click Graphics_Tab");
+            Assert.False(Play.Find<UnityEngine.UI.Toggle>("VSync_Toggle").isOn);
         }
 
         [Fact]
