@@ -28,6 +28,7 @@ namespace TheRebirthKnight
             base.Awake();
             _magazineAmmo = _weaponData.maxAmmo;
             _reserveAmmo = _weaponData.startReserve;
+            WeaponEventBus.OnAddAmmo += AddAmmo;
         }
         /// <summary>
         /// Start runs after Awake and replaces its values with player-scaled ones. Reserve starts
@@ -47,15 +48,10 @@ namespace TheRebirthKnight
             NotifyAmmoChanged();
         }
         /// <summary>
-        /// Subscribed only while enabled, so a disabled crossbow takes no ammo pickups from the
-        /// static bus.
+        /// Subscribed from Awake for the crossbow's whole life, so ammo from a card picked while
+        /// the UI focus disables the weapon still arrives.
         /// </summary>
-        void OnEnable()
-        {
-            WeaponEventBus.OnAddAmmo += AddAmmo;
-        }
-
-        void OnDisable()
+        void OnDestroy()
         {
             WeaponEventBus.OnAddAmmo -= AddAmmo;
         }

@@ -30,13 +30,17 @@ namespace TheRebirthKnight.Tests
             return host;
         }
 
-        /// <summary>Walks to the chest over the coins and opens it; its pool's first card is maxed and heavy, so it is always offered.</summary>
-        static (GameHost, ChestInteractable) OpenChest()
+        /// <summary>
+        /// Walks to the chest over the coins and opens it; its pool's first card is maxed and heavy, so it is always
+        /// offered, the others are <paramref name="cards"/> (armor cards if none).
+        /// </summary>
+        static (GameHost, ChestInteractable) OpenChest(params CardUpgradeSO[] cards)
         {
             GameHost host = Level();
             ChestSystem.ClearHistory();
             var chest = Play.Find<ChestInteractable>("Chest");
-            Kit.Set(chest, "_cardPool", Data.Pool("T_Pool", CardField.Chest, Card("T_Maxed", 1, 1000f), Card("T_A"), Card("T_B"), Card("T_C")));
+            if (cards.Length == 0) cards = new[] { Card("T_A"), Card("T_B"), Card("T_C") };
+            Kit.Set(chest, "_cardPool", Data.Pool("T_Pool", CardField.Chest, cards.Prepend(Card("T_Maxed", 1, 1000f)).ToArray()));
             Hero.appliedUpgrades["T_Maxed"] = 1;
             host.Execute("aim 20 1 -34");
             host.Execute("key W 4");
@@ -91,6 +95,16 @@ namespace TheRebirthKnight.Tests
             host.Wait(2f);
             Assert.Equal(1f, Time.timeScale);
             Assert.False(chest.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void ReserveBoltsCardPickedAtTheChestFillsTheCrossbowsReserve()
+        {
+            CardUpgradeSO Bolts(string name) => Data.Card(name, name, CardRarity.Common, 40, 0, (UpgradeType.AddReserveAmmo, 20f, "+20 болтов в запас"));
+            var (host, _) = OpenChest(Bolts("T_A"), Bolts("T_B"), Bolts("T_C"));
+            Assert.Equal("ammoText: 5 / 10", host.Line("ammoText"));
+            host.Execute("click Chest_Button");
+            Assert.Equal("ammoText: 5 / 30", host.Line("ammoText"));
         }
 
         [Fact]
