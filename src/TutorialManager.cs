@@ -213,7 +213,7 @@ namespace TheRebirthKnight
         private void OnHeirActivated(CharacterRuntimeData heir)
         {
             if (CurrentStep != TutorialStep.Trap) return;
-            AdvanceTo(TutorialStep.Chest);
+            AdvanceTo(TutorialStep.Heir);
             StartCoroutine(DelayedAdvance(6f, TutorialStep.Chest));
         }
 
@@ -247,7 +247,7 @@ namespace TheRebirthKnight
             if (CurrentStep != TutorialStep.KillEnemy) return;
             checkLastFences = true;
 
-            AdvanceTo(TutorialStep.Chest);
+            AdvanceTo(TutorialStep.Trap);
         }
 
         private void AdvanceTo(TutorialStep next)

@@ -49,16 +49,27 @@ namespace TheRebirthKnight.Tests
             Assert.True(Where("Fence_2").y > 1f);  // the last fence waits for the kill
             host.Execute("aim 0 1 -2");
             for (int i = 0; i < 4; i++) { host.Execute("key Mouse0"); host.Wait(0.6f); }
-            Assert.Equal(TutorialManager.TutorialStep.Chest, Step);
-            Assert.NotNull(host.Line("Hint_Chest_Text"));
+            Assert.Equal(TutorialManager.TutorialStep.Trap, Step);
 
-            Walk(host, 5f);                        // fence 2 sinks, then the trap zone kills once
+            Walk(host, 5f);                        // fence 2 sinks, the Trap zone arms the trap, then the trap zone kills once
             Assert.True(Where("Fence_2").y < 0f);
+            Assert.NotNull(Play.Find<SpikeTrap>("Trap_Armed"));
             Assert.Single(host.Log, l => l.StartsWith("[PlayerManager] В бой вступает"));
+            Assert.NotNull(host.Line("Hint_Heir_Text"));
             host.Wait(1.2f);
             host.Execute("key E");                 // closes the heir screen
             host.Wait(1.6f);
             Assert.Equal(new Vector3(0f, 0f, 20f), Where("Player"));
+            Assert.True(host.Until(() => Step == TutorialManager.TutorialStep.Chest, 5f)); // 6 s after the heir
+            Assert.NotNull(host.Line("Hint_Chest_Text"));
+            Assert.Equal(new[] { "Jump", "KillEnemy", "Trap", "Heir", "Chest" },
+                host.Log.Where(l => l.StartsWith("[TutorialStep] ")).Select(l => l.Substring(15)));
+
+            host.Execute("hold W");                // the level's PlayerAudio: steps, a jump
+            Assert.True(host.Until(() => host.Execute("sounds").Contains("Step_Walk"), 1f));
+            host.Execute("release W");
+            host.Execute("key Space");
+            Assert.Contains("Jump_", host.Execute("sounds"));
         }
 
         [Fact]
@@ -118,7 +129,7 @@ namespace TheRebirthKnight.Tests
             tm.OnPlayerEnteredZone(TutorialZoneType.Movement);
             tm.OnPlayerEnteredZone(TutorialZoneType.Jump);
             Play.Find<EnemyBase>("SkeletonLight_Tutorial").TakeDamage(1000f);
-            Assert.Equal(TutorialManager.TutorialStep.Chest, Step);
+            Assert.Equal(TutorialManager.TutorialStep.Trap, Step);
             for (int i = 0; i < 2; i++)
             {
                 player.transform.position = new Vector3(0f, 0f, 11f);

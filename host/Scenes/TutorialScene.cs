@@ -25,6 +25,7 @@ namespace TheRebirthKnight.Host
 
             var lv = new Level { Name = Tutorial };
             BuildPlayer(lv);
+            BuildPlayerAudio(lv);
             BuildHud(lv);
 
             var tm = Kit.Add<TutorialManager>("TutorialManager");

@@ -19,10 +19,7 @@ namespace TheRebirthKnight.Host
             Transform root = Kit.Obj("Extras").transform;
             Kit.Set(Kit.Add<LevelAudioStarter>("LevelAudioStarter", root), "_config", Data.LevelAudio(lv.Name));
 
-            var audio = lv.Player.AddComponent<PlayerAudio>();
-            Kit.Set(audio, "_walkSounds", Data.Clips("Step_Walk", 3, 0.1f));
-            Kit.Set(audio, "_sprintSounds", Data.Clips("Step_Sprint", 3, 0.1f));
-            Kit.Set(audio, "_jumpSounds", Data.Clips("Jump", 2, 0.4f));
+            BuildPlayerAudio(lv);
             BuildCompanion(lv.Player.transform.position + new Vector3(2f, 0f, 1f), root);
 
             Type mode = typeof(SFXSpawner).GetNestedType("SFXMode", System.Reflection.BindingFlags.NonPublic);
@@ -68,6 +65,15 @@ namespace TheRebirthKnight.Host
             var loop = Kit.Add<PolygonLoopScript>("EffectLoop", root, new Vector3(42f, 0.5f, -4f));
             loop.chosenEffect = effect;
             loop.loopTimeLimit = 2f;
+        }
+
+        /// <summary>The player's steps and jumps (PlayerAudio), in the levels and the tutorial.</summary>
+        static void BuildPlayerAudio(Level lv)
+        {
+            var audio = lv.Player.AddComponent<PlayerAudio>();
+            Kit.Set(audio, "_walkSounds", Data.Clips("Step_Walk", 3, 0.1f));
+            Kit.Set(audio, "_sprintSounds", Data.Clips("Step_Sprint", 3, 0.1f));
+            Kit.Set(audio, "_jumpSounds", Data.Clips("Jump", 2, 0.4f));
         }
 
         /// <summary>The companion: a FollowerEntity agent with a model whose animator has the companion's states.</summary>
