@@ -87,8 +87,6 @@ namespace TheRebirthKnight
 
         protected override void OnPlayerHit(PlayerController player)
         {
-            player.TakeDamage(Damage);
-
             // Direction from pivot center to player (horizontal plane only)
             Vector3 center = _pivot != null ? _pivot.position : transform.position;
             Vector3 dir = player.transform.position - center;

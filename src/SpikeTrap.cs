@@ -94,7 +94,6 @@ namespace TheRebirthKnight
             _playerInside = player;
             if (isActive)
             {
-                player.TakeDamage(Damage);
                 if (_damageTickCoroutine == null)
                 {
                     _damageTickCoroutine = StartCoroutine(DamageTick());

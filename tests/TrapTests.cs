@@ -55,6 +55,12 @@ namespace TheRebirthKnight.Tests
             life = Life;
             host.Wait(5f);
             Assert.Equal(life, Life);
+            WaitFor(host, () => spikes.GetBool("IsActive"));
+            PlayerController.Instance.transform.position = new Vector3(-25f, 0f, -36f); // onto spikes that are up
+            host.Frames(2);
+            Assert.Equal(life - 10f, Life);
+            host.Wait(0.5f);
+            Assert.Equal(life - 20f, Life);
         }
 
         [Fact]
@@ -96,6 +102,7 @@ namespace TheRebirthKnight.Tests
             float life = Life;
             Walk(host, -25f, -28f, () => Life < life);
             WaitFor(host, () => Life < life);
+            Assert.Equal(life - 15f, Life);
             Assert.Contains("PendulumHit", host.Execute("sounds"));
             host.Wait(0.4f);
             Assert.True(Flat(Pos, new Vector3(-25f, 0f, -28f)) > 1.5f);
