@@ -13,8 +13,12 @@ namespace TheRebirthKnight.Host
             return clips;
         }
 
+        static readonly System.Collections.Generic.Dictionary<string, LevelAudioConfigSO> _levelAudio = new();
+
+        /// <summary>Made once per level and handed out on every load, as the engine's assets are.</summary>
         public static LevelAudioConfigSO LevelAudio(string level)
         {
+            if (_levelAudio.TryGetValue(level, out var made)) return made;
             var so = ScriptableObject.CreateInstance<LevelAudioConfigSO>();
             so.name = level + "_AudioConfig";
             so.music = Kit.Clip("Music_" + level, 180f);
@@ -22,7 +26,7 @@ namespace TheRebirthKnight.Host
             so.fadeDuration = 2f;
             so.ambience = Kit.Clip("Ambience_Dungeon", 60f);
             so.ambienceVolume = 0.5f;
-            return so;
+            return _levelAudio[level] = so;
         }
 
         /// <summary>The main menu's playlist: short tracks, so a whole round is heard in a minute.</summary>

@@ -123,10 +123,9 @@ namespace TheRebirthKnight
 
         public void PlayMusic(AudioClip clip, float volume = 1f, float fadeDuration = 1.0f)
         {
-            // A clip that is already assigned is ignored, so repeated requests don't restart the
-            // track. A fade-out stops the source but leaves the clip assigned, so asking for that
-            // same clip afterwards also does nothing.
-            if (clip == null || _musicSource.clip == clip) return;
+            // A clip that is already playing is ignored, so repeated requests don't restart the
+            // track. A fade-out stops the source but leaves the clip assigned; that clip plays again.
+            if (clip == null || (_musicSource.clip == clip && _musicSource.isPlaying)) return;
             // The duration is split in half: 1 s gives 0.5 s fade-out then 0.5 s fade-in. Each
             // call starts its own coroutine on the same source.
             StartCoroutine(FadeAndSwitch(_musicSource, clip, volume, fadeDuration));
@@ -137,7 +136,7 @@ namespace TheRebirthKnight
 
         public void PlayAmbience(AudioClip clip, float volume = 1f, float fadeDuration = 1.0f)
         {
-            if (clip == null || _ambienceSource.clip == clip) return;
+            if (clip == null || (_ambienceSource.clip == clip && _ambienceSource.isPlaying)) return;
             StartCoroutine(FadeAndSwitch(_ambienceSource, clip, volume, fadeDuration));
         }
 

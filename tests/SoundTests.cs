@@ -104,14 +104,15 @@ namespace TheRebirthKnight.Tests
         }
 
         [Fact]
-        public void GoingBackToTheMenuStopsTheLevelMusicAndAmbience()
+        public void GoingBackToTheMenuStopsTheLevelMusicAndAmbienceAndAReplayPlaysThemAgain()
         {
             GameHost host = Play.Menu();
             foreach (string button in new[] { "MainMenu_Button", "Quit_Button" })
             {
                 host.Execute("click Play_Button");
                 host.Execute("click No_Button");
-                Assert.True(host.Until(() => Playing(host, "Audio_Music: Music_LV_01 0.80").Length == 1, 3f));
+                Assert.True(host.Until(() => Playing(host, "Audio_Music: Music_LV_01 0.80").Length == 1
+                    && Playing(host, "Audio_Ambience: Ambience_Dungeon 0.50").Length == 1, 3f));
                 host.Execute("key Escape");
                 host.Execute("click " + button);
                 host.Wait(1.1f);
