@@ -305,7 +305,7 @@ namespace TheRebirthKnight
         private IEnumerator DelayedAdvance(float delay, TutorialStep step)
         {
             yield return new WaitForSeconds(delay);
-            AdvanceTo(step);
+            if (CurrentStep < step) AdvanceTo(step);
         }
 
         private IEnumerator CompleteSequence()

@@ -28,8 +28,10 @@ namespace TheRebirthKnight.Tests
         static Vector3 Where(string name) => Play.Find<Transform>(name).position;
         static TutorialManager.TutorialStep Step => TutorialManager.Instance.CurrentStep;
 
-        [Fact]
-        public void ZonesKillAndTrapTakeThePlayerThroughTheSteps()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ZonesKillAndTrapTakeThePlayerThroughTheSteps(bool chestWithinTheHeirsSixSeconds)
         {
             GameHost host = Tutorial();
             Assert.NotNull(host.Line("Hint_Movement_Text"));
@@ -60,9 +62,20 @@ namespace TheRebirthKnight.Tests
             host.Execute("key E");                 // closes the heir screen
             host.Wait(1.6f);
             Assert.Equal(new Vector3(0f, 0f, 20f), Where("Player"));
-            Assert.True(host.Until(() => Step == TutorialManager.TutorialStep.Chest, 5f)); // 6 s after the heir
-            Assert.NotNull(host.Line("Hint_Chest_Text"));
-            Assert.Equal(new[] { "Jump", "KillEnemy", "Trap", "Heir", "Chest" },
+            if (!chestWithinTheHeirsSixSeconds)
+            {
+                Assert.True(host.Until(() => Step == TutorialManager.TutorialStep.Chest, 5f)); // 6 s after the heir
+                Assert.NotNull(host.Line("Hint_Chest_Text"));
+            }
+            Walk(host, 1.4f);                      // to the chest, then open it
+            host.Wait(0.3f);
+            host.Execute("key E");
+            host.Wait(1f);
+            host.Execute("click Chest_Button");
+            host.Wait(6f);                         // past the heir's 6 s: the step stays Complete
+            Assert.NotNull(host.Line("Hint_Complete_Text"));
+            Assert.Equal(chestWithinTheHeirsSixSeconds ? new[] { "Jump", "KillEnemy", "Trap", "Heir", "Complete" }
+                : new[] { "Jump", "KillEnemy", "Trap", "Heir", "Chest", "Complete" },
                 host.Log.Where(l => l.StartsWith("[TutorialStep] ")).Select(l => l.Substring(15)));
 
             host.Execute("hold W");                // the level's PlayerAudio: steps, a jump
