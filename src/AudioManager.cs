@@ -169,7 +169,8 @@ namespace TheRebirthKnight
                 src.pitch = Random.Range(1f / pitchRandomMultiplier, 1f);
             else
                 src.pitch = Random.Range(1f, pitchRandomMultiplier);
-            src.PlayOneShot(clip);
+            // Play, not PlayOneShot, so the source counts as busy until the clip ends.
+            src.Play();
         }
 
         public void PlaySFXAtPoint(AudioClip clip, Vector3 position, float volume = 1f)
@@ -181,7 +182,7 @@ namespace TheRebirthKnight
             src.clip = clip;
             src.volume = volume;
             src.spatialBlend = 1f;
-            src.PlayOneShot(src.clip, 1f);
+            src.Play();
         }
 
         /// <summary>

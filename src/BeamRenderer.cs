@@ -78,9 +78,10 @@ namespace TheRebirthKnight
         public void SetActive(bool active)
         {
             // Не используем gameObject.SetActive — компонент продолжает жить
-            // Только скрываем/показываем LineRenderer
+            // Только скрываем/показываем LineRenderer: switching this component off hides it
+            // through OnDisable and keeps LateUpdate from showing it again.
             if (_line != null)
-                _line.enabled = active;
+                enabled = active;
         }
 
         /// <summary>

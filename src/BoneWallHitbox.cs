@@ -13,6 +13,7 @@ namespace TheRebirthKnight {
         
         private float _damage;
         private float _hitCooldown = 0.5f;
+        private float _nextHitTime;
         
 
         /// <summary>
@@ -27,6 +28,10 @@ namespace TheRebirthKnight {
         {
             if ((_playerMask.value & (1 << other.layer)) == 0)
                 return;
+            // Many particles hit over consecutive frames; one hit per cooldown counts.
+            if (Time.time < _nextHitTime)
+                return;
+            _nextHitTime = Time.time + _hitCooldown;
 
             // Damage goes to PlayerController.Instance, not to the collided object.
             if (PlayerController.Instance != null)

@@ -35,6 +35,7 @@ namespace TheRebirthKnight
         private float _currentHealth;
         private bool _isActive = true;
         private bool _isRecharging;
+        private float _rechargeStart;
         private WaitForSeconds _healTickWait;
         private WaitForSeconds _rechargeWait;
 
@@ -189,6 +190,7 @@ namespace TheRebirthKnight
         private IEnumerator RechargeRoutine()
         {
             _isRecharging = true;
+            _rechargeStart = Time.time;
 
             _activeVFX?.SetActive(false);
             _rechargeVFX?.SetActive(true);
@@ -213,7 +215,9 @@ namespace TheRebirthKnight
         public float GetRechargeProgress()
         {
             if (!_isRecharging) return _isActive ? 1f : 0f;
-            return _currentHealth / _health;
+            // Health stays at zero or below until the recharge ends, so progress is the share of
+            // the recharge time that has passed.
+            return Mathf.Clamp01((Time.time - _rechargeStart) / _rechargeTime);
         }
     }
 }

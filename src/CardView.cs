@@ -54,6 +54,7 @@ namespace TheRebirthKnight
         private bool _isRevealing;
         private bool _isLocked;
         private Coroutine _notifyCoroutine;
+        private Vector2 _notifyStartPos;
 
         public CardUpgradeSO CurrentCard => _card;
 
@@ -204,13 +205,15 @@ namespace TheRebirthKnight
 
         private void PlayReject()
         {
+            // A shake stopped midway leaves an offset, so the origin is taken only at rest.
             if (_shakeCoroutine != null) StopCoroutine(_shakeCoroutine);
+            else _originPosition = transform.localPosition;
             _shakeCoroutine = StartCoroutine(RejectCoroutine());
         }
 
         private IEnumerator RejectCoroutine()
         {
-            Vector3 currentOrigin = transform.localPosition;
+            Vector3 currentOrigin = _originPosition;
 
             rarityText.color = _rejectColor;
             // The cover image is set back to white afterwards, not to its earlier color.
@@ -253,7 +256,9 @@ namespace TheRebirthKnight
             // _notifyText needs both a RectTransform and a CanvasGroup.
             CanvasGroup cg = _notifyText.GetComponent<CanvasGroup>();
 
-            Vector2 startPos = rt.anchoredPosition;
+            // A notice restarted mid-rise starts again from where the shown one began.
+            if (!_notifyText.activeSelf) _notifyStartPos = rt.anchoredPosition;
+            Vector2 startPos = _notifyStartPos;
             Vector2 endPos = startPos + new Vector2(0f, 40f);
 
             _notifyText.SetActive(true);

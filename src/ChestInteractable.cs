@@ -118,8 +118,8 @@ namespace TheRebirthKnight
                 return;
             }
             
-            // Coins are spent only after CanInteract passes. A failed spend leaves the chest
-            // closed.
+            // Coins are spent only after CanInteract passes, which refuses while another chest is
+            // opening, so Open never returns after payment. A failed spend leaves the chest closed.
             if (!PlayerManager.Instance.SpendCoins(_cost))
             {
                 return;
@@ -258,7 +258,7 @@ namespace TheRebirthKnight
 
         private bool CanInteract()
         {
-            return !_isOpened && _cardPool != null && _characterData != null;
+            return !_isAnyChestOpening && !_isOpened && _cardPool != null && _characterData != null;
         }
 
         private void ResetState()

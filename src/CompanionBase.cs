@@ -215,11 +215,14 @@ namespace TheRebirthKnight
             PlayAnim(AnimAttack);
             // The hit lands halfway through the clip and the action ends at its full length: a 1.2
             // s clip deals damage at 0.6 s and clears _isActing at 1.2 s. If no clip matches, both
-            // waits are 0.25 s.
+            // waits are 0.25 s. A death during either wait ends the swing: DieRoutine owns the
+            // agent and the flags from then on.
             float hitTime = GetAnimLength(AnimAttack) * 0.5f;
             yield return new WaitForSeconds(hitTime);
+            if (State == CompanionState.Dead) yield break;
             PerformAttack();
             yield return new WaitForSeconds(hitTime);
+            if (State == CompanionState.Dead) yield break;
             _isActing = false;
             _ai.isStopped = false;
         }

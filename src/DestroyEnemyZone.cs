@@ -38,9 +38,9 @@ namespace TheRebirthKnight
                 enabled = false;
                 return;
             }
-            // Detection uses OverlapBox, not trigger messages, so the collider is set non-trigger
-            // here.
-            _boxCollider.isTrigger = false;
+            // Detection uses OverlapBox, not trigger messages; the collider is set to a trigger here
+            // so the zone never stands as a solid wall at its spawn point.
+            _boxCollider.isTrigger = true;
 
             if (_debugMode)
                 Debug.Log($"[StuckZone] ✅ Зона готова (OverlapBox). Delay = {_deathDelay} сек | Size = {_boxCollider.size}", this);
@@ -63,8 +63,9 @@ namespace TheRebirthKnight
         {
             if (_boxCollider == null) return;
 
-            Vector3 boxCenter = transform.position + _boxCollider.center;
-            Vector3 halfSize = _boxCollider.size * 0.5f;
+            // In world space, as the collider and its gizmo: scaled, rotated, centre offset included.
+            Vector3 boxCenter = transform.TransformPoint(_boxCollider.center);
+            Vector3 halfSize = Vector3.Scale(_boxCollider.size, transform.lossyScale) * 0.5f;
 
             // Ищем только врагов в пределах BoxCollider
             Collider[] hits = Physics.OverlapBox(

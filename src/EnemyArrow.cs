@@ -112,7 +112,7 @@ namespace TheRebirthKnight
             if (_spawnedProjectileVFX == null) return;
 
             _spawnedProjectileVFX.transform.SetParent(null);
-            Destroy(_spawnedProjectileVFX, 3f);
+            LeanPool.Despawn(_spawnedProjectileVFX, 3f);
 
             // "Trail" children are unparented and leave on their own 2 s timer.
             foreach (var ps in _spawnedProjectileVFX.GetComponentsInChildren<ParticleSystem>())

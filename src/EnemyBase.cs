@@ -372,6 +372,9 @@ namespace TheRebirthKnight
 
 			SetState(EnemyState.Dead);
 			OnDeath?.Invoke();
+			// Each spawn registers its own death handlers, so a pooled enemy's next life starts
+			// without the ones of this life.
+			OnDeath = null;
 			EnemyEventBus.RaiseEnemyDied(this);
 			SpawnSouls();
 			SpawnDeathVFX();

@@ -316,8 +316,8 @@ namespace TheRebirthKnight
         private void OpenHeirScreen(CharacterRuntimeData heir)
         {
             // Returning before PushPause means a pause is only taken when the screen that later
-            // calls PopPause is actually shown.
-            if (_heirScreen == null) return;
+            // calls PopPause is actually shown, which an inactive HUD can't do.
+            if (_heirScreen == null || !gameObject.activeInHierarchy) return;
 
             PushPause();
             _heirScreen.SetActive(true);

@@ -108,7 +108,9 @@ namespace TheRebirthKnight
             _gameplaySceneLoadOp = SceneManager.LoadSceneAsync(_gameplayScene, LoadSceneMode.Additive);
             _gameplaySceneLoadOp.allowSceneActivation = false;
 
-            while (!_mainLoaded || !_gameplayLoaded)
+            // The held main load stalls the load queued behind it until its activation, so only
+            // the main scene can be ready before the hold; the gameplay scene finishes after it.
+            while (!_mainLoaded)
             {
                 float mainProgress = _mainSceneLoadOp != null
                     ? Mathf.Clamp01(_mainSceneLoadOp.progress / 0.9f)

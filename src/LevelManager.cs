@@ -544,8 +544,8 @@ namespace TheRebirthKnight
             Debug.Log($"[LevelManager] ✅ Зарегистрирован {enemy.name}, живых: {_aliveEnemies.Count}");
 
             enemyComponent.Init(zone != null ? zone.GetPatrolPositions() : null);
-            // The handler stays attached to the EnemyBase. For pooled objects, each new
-            // registration adds one more handler.
+            // EnemyBase drops its death handlers when it dies, so a pooled object's next
+            // registration starts with none.
             enemyComponent.OnDeath += () => OnEnemyKilled(enemy);
         }
         

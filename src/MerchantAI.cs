@@ -132,8 +132,11 @@ namespace TheRebirthKnight
         {
             EventShop.OnShopClosed -= HandleShopClosed;
             // Also ends ScanRoutine, IdleReplicaRoutine, FleeRoutine and any replica routine.
-            // OnEnable restarts only the first three.
+            // OnEnable restarts only the first three, so the flags the others would clear are
+            // cleared here.
             StopAllCoroutines();
+            _isFleeing = false;
+            _replicaOnCooldown = false;
         }
 
         void Update()

@@ -58,9 +58,10 @@ namespace TheRebirthKnight
         if (_clips == null || _clips.Length == 0)
           return;
 
-        // Restarting stops the previous loop so two playlists never drive the sources at once.
-        if (_playbackRoutine != null)
-          StopCoroutine(_playbackRoutine);
+        // Restarting stops the previous loop, its crossfade and a stop's fade-out, and silences
+        // the source not about to play, so two playlists never drive the sources at once.
+        StopAllCoroutines();
+        _inactiveSource.Stop();
 
         _playbackRoutine = StartCoroutine(PlaylistRoutine());
       }
@@ -69,11 +70,12 @@ namespace TheRebirthKnight
       {
         if (_playbackRoutine != null)
         {
-          StopCoroutine(_playbackRoutine);
+          // Also stops a running crossfade, which would otherwise stop a source later.
+          StopAllCoroutines();
           _playbackRoutine = null;
         }
 
-        // The fade runs on its own, even if no playlist was playing.
+        // The fade runs on its own, even if no playlist was playing; StartPlaylist stops it.
         StartCoroutine(FadeOutAndStopBoth(fadeOutDuration));
       }
 

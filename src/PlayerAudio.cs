@@ -47,6 +47,7 @@ namespace TheRebirthKnight
             PlayerEventBus.OnDamaged += HandleDamaged;
             PlayerEventBus.OnMovementChanged += _onMovementChanged;
             PlayerEventBus.OnGroundedChanged += HandleGroundedChanged;
+            UIFocusService.OnFocusChanged += HandlePauseChanged;
         }
 
         private void OnDisable()
@@ -55,6 +56,7 @@ namespace TheRebirthKnight
             PlayerEventBus.OnDamaged -= HandleDamaged;
             PlayerEventBus.OnMovementChanged -= _onMovementChanged;
             PlayerEventBus.OnGroundedChanged -= HandleGroundedChanged;
+            UIFocusService.OnFocusChanged -= HandlePauseChanged;
         }
 
         private void Update()

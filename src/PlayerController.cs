@@ -273,10 +273,10 @@ namespace TheRebirthKnight
             else if (!_isGrounded && wasGrounded)
                 PlayerEventBus.RaiseGroundedChanged(false);
 
-            if (_isGrounded)
+            if (_isGrounded && _rb.linearVelocity.y <= 0f)
             {
-                // The count is refilled on every grounded frame, including the first frames after
-                // takeoff while the short ray still reaches the floor.
+                // The count is refilled on every grounded frame that is not moving up, so the
+                // first frames after takeoff, while the short ray still reaches the floor, don't.
                 _jumpsLeft = _data.maxJumps;
             }
         }

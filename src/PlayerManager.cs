@@ -99,6 +99,7 @@ namespace TheRebirthKnight
                 OnCoinsChanged?.Invoke(Current.coins);
                 if (PendingHeir != null)
                     PendingHeir.coins = Current.coins;
+                PlayerEventBus.RaiseCoinsChanged(Current.coins);
             }
             return result;
         }

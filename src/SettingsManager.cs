@@ -147,14 +147,13 @@ namespace TheRebirthKnight
         private void Load()
         {
             // With no saved file, the defaults from StreamingAssets are copied into
-            // persistentDataPath.
+            // persistentDataPath and then read like a saved file.
             if (!File.Exists(SavePath))
             {
                 string defaultSavePath = Path.Combine(Application.streamingAssetsPath, "default_settings.json");
                 if (File.Exists(defaultSavePath))
                 {
                     File.Copy(defaultSavePath, SavePath);
-                    return;
                 }
                 else
                 {

@@ -213,9 +213,10 @@ namespace TheRebirthKnight
         private static CardUpgradeSO FindAutoFireCard(List<CardUpgradeSO> cards)
           {
             foreach (CardUpgradeSO card in cards)
-              foreach (UpgradeData up in card.upgrades)
-                if (up.type == UpgradeType.EnableAutoFire)
-                  return card;
+              if (card != null)
+                foreach (UpgradeData up in card.upgrades)
+                  if (up.type == UpgradeType.EnableAutoFire)
+                    return card;
 
             Debug.LogWarning($"[ShopSystem] AutoFire card not found in pool");
             return null;

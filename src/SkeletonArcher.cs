@@ -263,10 +263,11 @@ namespace TheRebirthKnight
             _ai.destination = transform.position + retreatDir * _preferredRange;
 
             // Ждём пока игрок не удалится достаточно
-            yield return new WaitUntil(() => _target == null ||
+            yield return new WaitUntil(() => _target == null || _ai.reachedDestination ||
                 (transform.position - _target.position).sqrMagnitude >= _retreatThresholdSqr);
 
-            // The retreat ends as soon as the target is at or beyond the threshold, or is gone.
+            // The retreat ends as soon as the target is at or beyond the threshold, or is gone, or
+            // the destination is reached; a target still close then starts the next retreat.
             _isRetreating = false;
             _ai.maxSpeed = _baseSpeed;
         }

@@ -152,7 +152,9 @@ namespace TheRebirthKnight
             SpawnTotems();
             RecalcTotemAngleStep();
 
-            // The bar is drawn after the totem bonuses have been added to max health.
+            // The bar is drawn after the totem bonuses have been added to max health. Die hid it,
+            // so a pooled boss shows it again.
+            _bossHUDRoot?.SetActive(true);
             UpdateHPBar();
         }
 
@@ -496,7 +498,7 @@ namespace TheRebirthKnight
             EnemyEventBus.RaiseBossDied(this);
 
             LeanPool.Despawn(gameObject);
-            LeanPool.Spawn(_vfxDeath);
+            LeanPool.Spawn(_vfxDeath, transform.position, _vfxDeath.transform.rotation);
         }
 
         // ─── Вспомогательные ─────────────────────────────────────────────────

@@ -171,9 +171,10 @@ namespace TheRebirthKnight
         private IEnumerator PlayAnimWithRotation(string stateName)
         {
             // A state started with Animator.Play becomes current on a later frame. Checking on the
-            // same frame would still see the old state.
+            // same frame would still see the old state. A state the animator lacks never comes,
+            // and the block replaces it before it does, so neither is waited for.
             yield return null;
-            yield return new WaitUntil(() =>
+            yield return new WaitUntil(() => !HasAnimState(stateName) || _isShielding ||
                 _animator.GetCurrentAnimatorStateInfo(0).IsName(stateName));
 
             while (true)

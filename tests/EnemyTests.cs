@@ -87,6 +87,15 @@ namespace TheRebirthKnight.Tests
             EnemyBase archer = Enemy("SkeletonArcher_1");
             Go(h, archer.transform.position.x, archer.transform.position.z - 4f);
             Assert.True(h.Until(() => Dist(archer) > 8f, 6f)); // too close: it retreats
+
+            // Followed to the end of its retreat, then left standing close by: it retreats again and shoots.
+            Transform player = PlayerController.Instance.transform;
+            for (int i = 0; i < 200; i++)
+            {
+                player.position = archer.transform.position + (player.position - archer.transform.position).normalized * 3f;
+                h.Frames(1);
+            }
+            Assert.True(h.Until(() => Play.Find<EnemyArrow>("EnemyArrow(Clone)") != null, 10f));
         }
 
         [Fact]
@@ -178,6 +187,18 @@ namespace TheRebirthKnight.Tests
             Assert.Equal("Рыцарь", Hero.characterName);
             h.Execute("key R"); h.Wait(0.5f);
             Assert.StartsWith("scenes: LV_MainMenu", h.Execute("screen"));
+        }
+
+        [Fact]
+        public void AnHeirTakingOverWhileTheHudIsHiddenLeavesTimeRunning()
+        {
+            GameHost h = Level();
+            PlayerManager.Instance.AddScore(300);
+            HUDManager.Instance.gameObject.SetActive(false);
+            PlayerController.Instance.TakeDamage(999f);
+            h.Wait(0.5f);
+            Assert.Equal("Наследник", Hero.characterName);
+            Assert.Equal(1f, Time.timeScale);
         }
 
         [Fact]

@@ -87,6 +87,8 @@ namespace TheRebirthKnight.Tests
         public void WavesShowTheirNamesSpawnMoveTheBarAndWaitForTheChest()
         {
             GameHost host = ToWaves();
+            int reports = 0;
+            Lm.OnEnemyDied += _ => reports++; // once a death, reused pooled enemies included
             Assert.True(host.Until(() => host.Line("WaveName") != null, 3f));
             Assert.Equal("WaveName: Авангард", host.Line("WaveName"));
             Assert.Equal("WaveTitle: Волна 1", host.Line("WaveTitle"));
@@ -105,6 +107,7 @@ namespace TheRebirthKnight.Tests
             Assert.StartsWith("ChestNoticeText: 📦", host.Line("ChestNoticeText"));
             Assert.Equal("WaveBarFill: fill 0.67", host.Line("WaveBarFill"));
             Assert.Equal(1, Lm.CompletedWaves);
+            Assert.Equal(4, reports);
             OpenChest(host);
             host.Wait(1f);
             Assert.Equal(Done, Play.Find<Image>("Dot_1").color);
@@ -150,14 +153,17 @@ namespace TheRebirthKnight.Tests
             Assert.True(totems[0].IsRecharging);
             boss.TakeDamage(120f); // below half: the ultimate, then homing shots
             host.Wait(0.5f);
+            Assert.InRange(totems[0].GetRechargeProgress(), 0.05f, 0.15f); // 0.5 s of its 6 s
             Assert.InRange(bar.fillAmount, 0.2f, 0.5f);
             Assert.True(host.Until(() => Lm.AliveCount == 3, 4f));
             Assert.True(host.Until(() => Play.Find<BossHomingProjectile>() != null, 5f));
             Assert.True(host.Until(() => totems[0].IsActive, 3f));
 
+            Vector3 diedAt = boss.transform.position;
             boss.TakeDamage(999f);
             host.Wait(0.3f);
             Assert.Contains("[LevelManager] Босс мёртв — чистим миньонов", host.Log);
+            Assert.Equal(diedAt, Play.Find<ParticleSystem>("BossDeathVFX(Clone)").transform.position);
             Assert.Equal(0, Lm.AliveCount);
             Assert.Null(host.Line("BossHpFill"));
             host.Wait(1.2f);

@@ -52,10 +52,11 @@ namespace TheRebirthKnight.Tests
             return (host, chest);
         }
 
-        static (GameHost, MerchantAI) OpenShop()
+        static (GameHost, MerchantAI) OpenShop(CardPoolSO pool = null)
         {
             GameHost host = Level();
             var merchant = Play.Find<MerchantAI>("Merchant");
+            if (pool != null) Kit.Set(merchant, "_cardPool", pool);
             PlayerManager.Instance.AddCoins(200);
             merchant.GetComponent<FollowerEntity>().Teleport(PlayerController.Instance.transform.position + Vector3.right);
             host.Wait(0.1f);
@@ -76,6 +77,21 @@ namespace TheRebirthKnight.Tests
             Assert.DoesNotContain("Chest_Name: T_Maxed", names);
             Assert.Contains(host.Log, l => l.StartsWith("[ChestUIController] Replaced maxed 'T_Maxed'"));
             Assert.Null(host.Line("Chest_BackText"));
+        }
+
+        [Fact]
+        public void ASecondChestTakesNoCoinsWhileTheFirstOpens()
+        {
+            GameHost host = Level();
+            var chest = Play.Find<ChestInteractable>("Chest");
+            var other = Object.Instantiate(chest.gameObject, chest.transform.position, chest.transform.rotation).GetComponent<ChestInteractable>();
+            PlayerManager.Instance.AddCoins(200);
+            host.Execute("aim 20 1 -34");
+            host.Execute("key W 4");
+            int coins = Hero.coins;
+            chest.TryInteract();
+            other.TryInteract();
+            Assert.Equal(coins - 50, Hero.coins);
         }
 
         [Fact]
@@ -138,6 +154,18 @@ namespace TheRebirthKnight.Tests
             Vector3 to = merchant.GetComponent<FollowerEntity>().destination;
             Vector3 node = AstarPath.active.GetNearest(to, NearestNodeConstraint.Walkable).position;
             Assert.True(walked > 5f && Vector3.Distance(node, to) < 0.01f, $"walked {walked} to {to}");
+
+            // Switched off and on while fleeing, it still flees the next threat.
+            threat = Kit.Obj("Threat", null, merchant.transform.position + Vector3.forward * 3f);
+            threat.layer = Scenes.EnemyLayer;
+            threat.AddComponent<BoxCollider>();
+            host.Wait(1.5f);
+            merchant.gameObject.SetActive(false);
+            merchant.gameObject.SetActive(true);
+            host.Wait(3f);
+            threat.transform.position = merchant.transform.position + Vector3.forward * 3f;
+            host.Wait(2.5f);
+            Assert.True(Vector3.Distance(threat.transform.position, merchant.transform.position) > 6f);
         }
 
         [Fact]
@@ -161,17 +189,41 @@ namespace TheRebirthKnight.Tests
             Assert.Equal("Slot_LockText: Пусто", host.Line("Slot_LockText"));
             host.Execute("click Slot_Button 3");
             Assert.Equal("Slot_Notice: Слот закрыт — загляни позже", host.Line("Slot_Notice"));
+            RectTransform notice = Engine.LiveObjects.Single(g => g.name == "Slot_Notice" && g.activeInHierarchy).GetComponent<RectTransform>();
+            host.Wait(1.3f);
+            Vector2 rest = notice.anchoredPosition;
+            host.Execute("click Slot_Button 3");
+            host.Wait(0.6f);
+            host.Execute("click Slot_Button 3"); // again while it rises: it starts over from its place
+            host.Wait(1.3f);
+            Assert.Equal(rest, notice.anchoredPosition);
 
             Hero.coins = 40;
+            Transform card = Engine.LiveObjects.First(g => g.name == "Shop_Button" && g.activeInHierarchy).transform.parent;
+            Vector3 at = card.localPosition;
             host.Execute("click Shop_Button 1");
             Assert.Equal(40, Hero.coins);
             Assert.Equal(new Color(1f, 0.25f, 0.25f), Play.Find<TMPro.TextMeshProUGUI>("Shop_Rarity").color);
+            host.Wait(0.1f);
+            host.Execute("click Shop_Button 1"); // again while it shakes: it settles where it was
+            host.Wait(0.6f);
+            Assert.Equal(at, card.localPosition);
             Assert.Equal(2, Lines(host, "Shop_Name").Length);
 
             host.Execute("click Shop_Close");
             Assert.Null(host.Line("Shop_Title"));
             Assert.Equal(1f, Time.timeScale);
             Assert.False(merchant.GetComponent<FollowerEntity>().isStopped);
+        }
+
+        [Fact]
+        public void AnEmptyEntryInTheMerchantsPoolIsPassedOver()
+        {
+            CardPoolSO pool = Data.MerchantPool();
+            pool.cards.Insert(0, null);
+            var (host, _) = OpenShop(pool);
+            Assert.Equal("Slot_Name: Автоматический взвод", host.Line("Slot_Name"));
+            Assert.Equal(3, Lines(host, "Slot_Name").Length);
         }
 
         [Fact]

@@ -104,6 +104,24 @@ namespace TheRebirthKnight.Tests
         }
 
         [Fact]
+        public void MenuPlaylistRestartedDuringACrossfadeOrAStopsFadeKeepsPlaying()
+        {
+            GameHost host = Play.Menu();
+            var playlist = Play.Find<MusicPlaylistPlayer>("MenuMusic");
+            Assert.True(host.Until(() => Playing(host, "MenuMusic").Length == 2, 20f)); // a crossfade
+            playlist.StartPlaylist();
+            string playing = Playing(host, "MenuMusic").Single();
+            host.Wait(3f);
+            Assert.Equal(playing, Playing(host, "MenuMusic").Single());
+
+            playlist.StopPlaylist();
+            host.Wait(0.5f);
+            playlist.StartPlaylist();
+            host.Wait(1f);
+            Assert.EndsWith(" 0.70", Playing(host, "MenuMusic").Single());
+        }
+
+        [Fact]
         public void GoingBackToTheMenuStopsTheLevelMusicAndAmbienceAndAReplayPlaysThemAgain()
         {
             GameHost host = Play.Menu();
@@ -209,13 +227,30 @@ namespace TheRebirthKnight.Tests
             host.Execute("key W 8");
             host.Wait(3f);
             Assert.Contains(host.Log, l => l.StartsWith("[EnemyBase] ") && l.Contains(": dmg=15,"));
+
+            // Killed in the middle of a swing: no hit lands and the corpse stays where it fell.
+            Animator model = Play.Find<Animator>("Companion_Model");
+            Assert.True(host.Until(() => model.GetCurrentAnimatorStateInfo(0).IsName("Attack") && model.GetCurrentAnimatorStateInfo(0).normalizedTime < 0.2f, 5f));
+            int hits = host.Log.Count(l => l.Contains(": dmg=15,"));
+            Play.Find<Companion>().TakeDamage(999f);
+            host.Wait(1f);
+            Assert.Equal(hits, host.Log.Count(l => l.Contains(": dmg=15,")));
+            Assert.True(agent.isStopped);
         }
 
         [Fact]
         public void BeamFollowsItsEndsAndBillboardFacesTheCamera()
         {
             GameHost host = Play.Level();
-            Assert.Contains("BeamRenderer_Line: line (38.00, 2.00, -16.00) - (44.00, 2.00, -16.00)", host.Execute("screen"));
+            const string line = "BeamRenderer_Line: line (38.00, 2.00, -16.00) - (44.00, 2.00, -16.00)";
+            Assert.Contains(line, host.Execute("screen"));
+            var beam = Play.Find<BeamRenderer>("Beam");
+            beam.SetActive(false);
+            host.Frames(2);
+            Assert.DoesNotContain("BeamRenderer_Line", host.Execute("screen"));
+            beam.SetActive(true);
+            host.Frames(1);
+            Assert.Contains(line, host.Execute("screen"));
             Object.Destroy(Play.Find<Transform>("Pylon_B").gameObject);
             host.Frames(2);
             Assert.DoesNotContain("BeamRenderer_Line", host.Execute("screen"));
@@ -257,6 +292,12 @@ namespace TheRebirthKnight.Tests
             Assert.DoesNotContain(host.Log, l => l.Contains("УБИВАЕМ"));
             host.Wait(4f);
             Assert.Contains(host.Log, l => l.StartsWith("[StuckZone] 🔥 УБИВАЕМ ЗАСТРЯВШЕГО PathSkeleton"));
+
+            Transform player = PlayerController.Instance.transform; // the zone is no wall: the player walks through it
+            player.position = new Vector3(40f, player.position.y, 7f);
+            host.Execute("aim 40 1 30");
+            host.Execute("key W 2");
+            Assert.True(player.position.z > 15f, "stopped at z " + player.position.z);
         }
     }
 }

@@ -104,7 +104,7 @@ namespace TheRebirthKnight.Tests
         }
 
         [Fact]
-        public void SettingsFileMissingOrPartialKeepsDefaults()
+        public void SettingsFileMissingOrPartialKeepsDefaultsAndShippedDefaultsAreRead()
         {
             Play.Boot();
             Assert.Equal(1f, SettingsManager.Instance.Settings.Master);
@@ -117,6 +117,18 @@ namespace TheRebirthKnight.Tests
             Assert.Equal(0.25f, SettingsManager.Instance.Settings.MusicVolume);
             Assert.Equal(1f, SettingsManager.Instance.Settings.Master);
             Assert.True(SettingsManager.Instance.Settings.VSync);
+
+            // First run with a shipped defaults file: it is copied and read.
+            string defaults = Path.Combine(Application.streamingAssetsPath, "default_settings.json");
+            Directory.CreateDirectory(Application.streamingAssetsPath);
+            File.WriteAllText(defaults, "{ \"Master\": 0.5 }");
+            try
+            {
+                Play.Boot();
+                Assert.Equal(0.5f, SettingsManager.Instance.Settings.Master);
+                Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "settings.json")));
+            }
+            finally { File.Delete(defaults); }
         }
     }
 }

@@ -95,6 +95,7 @@ namespace UnityEngine
             {
                 op.progress = Mathf.Min(0.9f, op.progress + 0.15f);
                 if (op.progress >= 0.9f && op.allowSceneActivation) { _asyncLoads.Remove((op, load)); _sceneOps.Add(load); }
+                if (!op.allowSceneActivation) break; // a held load stalls the loads queued behind it, as in Unity
             }
             var ops = _sceneOps.ToArray();
             _sceneOps.Clear();
