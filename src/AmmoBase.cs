@@ -62,8 +62,9 @@ namespace TheRebirthKnight
 
         protected virtual void CheckRange()
         {
-            // Measured as a straight line from the start point, not as path length.
-            if (Vector3.Distance(_startPosition, transform.position) >= _maxRange)
+            // Measured as a straight line from the start point, not as path length. A bolt that hit
+            // this frame has already been despawned by OnHit.
+            if (_isActive && Vector3.Distance(_startPosition, transform.position) >= _maxRange)
                 LeanPool.Despawn(gameObject);
         }
 

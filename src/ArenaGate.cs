@@ -20,8 +20,9 @@ namespace TheRebirthKnight
             _openPos = transform.position + _openOffset;
         }
 
-        public void Close() => StartCoroutine(MoveTo(_closedPos));
-        public void Open() => StartCoroutine(MoveTo(_openPos));
+        // A new move stops the one under way, so the two never pull the gate against each other.
+        public void Close() { StopAllCoroutines(); StartCoroutine(MoveTo(_closedPos)); }
+        public void Open() { StopAllCoroutines(); StartCoroutine(MoveTo(_openPos)); }
 
         private IEnumerator MoveTo(Vector3 target)
         {

@@ -152,6 +152,7 @@ namespace TheRebirthKnight
             // Pooled sources may have been left 3D by the point or attached calls, so 2D is reset
             // on every play.
             src.spatialBlend = 0f; // Guaranteed 2D
+            src.pitch = 1f;
             src.volume = volume;
             src.clip = clip;
             src.Play();
@@ -164,7 +165,7 @@ namespace TheRebirthKnight
             src.clip = clip;
             src.outputAudioMixerGroup = _audioSFXGroup;
             // Goes below or above normal pitch with equal chance. A multiplier of 2 gives either
-            // 0.5–1 or 1–2. The pitch stays on the pooled source for its later plays.
+            // 0.5–1 or 1–2. The other plays set the pitch back to 1.
             if (Random.value < 0.5)
                 src.pitch = Random.Range(1f / pitchRandomMultiplier, 1f);
             else
@@ -182,6 +183,7 @@ namespace TheRebirthKnight
             src.clip = clip;
             src.volume = volume;
             src.spatialBlend = 1f;
+            src.pitch = 1f;
             src.Play();
         }
 
@@ -198,6 +200,7 @@ namespace TheRebirthKnight
             src.transform.SetParent(parent);
             src.transform.localPosition = Vector3.zero;
             src.spatialBlend = 1f;
+            src.pitch = 1f;
             src.volume = volume;
             src.clip = clip;
             src.Play();

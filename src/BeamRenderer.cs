@@ -89,13 +89,15 @@ namespace TheRebirthKnight
         /// </summary>
         private void OnDestroy()
         {
-            // Чистим связанный LineRenderer-объект
+            // Чистим связанный LineRenderer-объект. A scene unload may have destroyed it first.
+            if (_line == null) return;
+            Destroy(_line.material);
             Destroy(_line.gameObject);
         }
 
         private void OnDisable()
         {
-            _line.enabled = false;
+            if (_line != null) _line.enabled = false;
         }
 
         private void OnEnable()

@@ -355,6 +355,10 @@ namespace TheRebirthKnight
             {
                 StopCoroutine(_shakeCoroutine);
                 _shakeCoroutine = null;
+                // Undo what the shake left: its offset and reject tint.
+                transform.localPosition = _originPosition;
+                rarityText.color = _originRarityColor;
+                coverImage.color = Color.white;
             }
             _isRevealing = false;
         }

@@ -271,11 +271,11 @@ namespace TheRebirthKnight
 
         /// <summary>
         /// Also runs from OnDisable, so a chest pooled mid-sequence releases the shared flag and
-        /// its card subscription.
+        /// its card subscription. An idle chest leaves the flag to the chest that holds it.
         /// </summary>
         private void Cleanup()
         {
-            _isAnyChestOpening = false;
+            if (_isOpened) _isAnyChestOpening = false;
             EventChest.OnCardChosen -= OnCardSelected;
             DestroyHighlight();
         }

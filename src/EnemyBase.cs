@@ -329,7 +329,8 @@ namespace TheRebirthKnight
 		private void PerformAttack()
 		{
 			var player = PlayerController.Instance;
-			if (player == null) return;
+			// A wind-up still pending when the enemy died deals nothing.
+			if (player == null || State == EnemyState.Dead) return;
 
 			if (Vector3.Distance(transform.position, player.transform.position) <= _stats.attackRange)
 				player.TakeDamage(_data.damage);

@@ -179,13 +179,14 @@ namespace TheRebirthKnight
         }
 
         /// <summary>
-        /// The end of the video starts the switch directly, without waiting for the hold.
+        /// The end of the video starts the switch directly, without waiting for the hold, unless
+        /// the hold has started it already.
         /// </summary>
         private void OnVideoFinished(VideoPlayer source)
         {
             _videoFinished = true;
 
-            if (_videoFinished)
+            if (!_transitionStarted)
                 StartCoroutine(ActivateLoadedScenesRoutine());
         }
 

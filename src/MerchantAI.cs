@@ -375,7 +375,8 @@ namespace TheRebirthKnight
 
             if (_ai != null) _ai.maxSpeed = _data.WanderSpeed;
             _isFleeing = false;
-            SetState(MerchantState.Wander);
+            // ScanRoutine may already have greeted the player with Interact, which stays.
+            if (_state == MerchantState.Flee) SetState(MerchantState.Wander);
         }
 
         Vector3 FindBestFleePosition(Vector3 threatPos)

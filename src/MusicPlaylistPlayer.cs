@@ -187,6 +187,9 @@ namespace TheRebirthKnight
 
         if (_remainingIndexes.Count == 0)
           RefillPlaylist();
+        // Every slot may be unassigned, and then there is nothing to play.
+        if (_remainingIndexes.Count == 0)
+          return null;
 
         // A clip can repeat right after a refill, since the refill restores every index.
         int randomSlot = Random.Range(0, _remainingIndexes.Count);

@@ -77,7 +77,8 @@ namespace TheRebirthKnight
             if (result == null)
               {
                 Debug.LogWarning("[ShopSystem] RefreshSlot: no card available");
-                // Raised with null so listeners learn that the slot has no card.
+                // Emptied and raised with null so listeners learn that the slot has no card.
+                _randomSlots[slotIndex] = null;
                 EventShop.RaiseSlotRefreshed(slotIndex, null);
                 return null;
               }

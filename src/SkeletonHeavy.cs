@@ -212,6 +212,7 @@ namespace TheRebirthKnight
             // The routine waits for the tween's completion callback before restoring animation and
             // movement.
             yield return new WaitUntil(() => dashDone);
+            StopChargeEffect(_dashTrailsVFX);
             _animator.speed = 1f;
             _isDashing = false;
 

@@ -155,6 +155,9 @@ namespace TheRebirthKnight
         // Falls back to the enemy's own pivot when no shoot point is assigned.
         Transform origin = _shootPoint != null ? _shootPoint : transform;
         _aimLine.enabled = true;
+        // The last aim's pulse may have left another width.
+        _aimLine.startWidth = _aimLineWidth;
+        _aimLine.endWidth = _aimLineWidth;
 
         // Ends after _aimDuration seconds or as soon as the target is lost.
         for (float t = 0f; t < _aimDuration; t += Time.deltaTime)

@@ -243,7 +243,8 @@ namespace TheRebirthKnight
         {
             if (!_enemyKilled) return;
 
-            // A kill before the KillEnemy step is recorded but does not advance the tutorial here.
+            // A kill before the KillEnemy step is recorded and checked again when AdvanceTo reaches
+            // that step.
             if (CurrentStep != TutorialStep.KillEnemy) return;
             checkLastFences = true;
 
@@ -289,6 +290,7 @@ namespace TheRebirthKnight
             }
 
             Debug.Log($"[TutorialStep] {CurrentStep}");
+            CheckTrapCondition();
         }
 
         private void SwitchHint(TutorialHint next)
