@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public class AudioSource : Behaviour
     {
-        readonly List<(AudioClip clip, float volumeScale, float end)> _oneShots = new List<(AudioClip, float, float)>();
+        readonly List<(AudioClip clip, float end)> _oneShots = new List<(AudioClip, float)>();
         float _volume = 1f, _end;
         bool _playing;
 
@@ -36,7 +36,7 @@ namespace UnityEngine
             {
                 if (!isPlaying) yield break;
                 if (MainPlaying) yield return (clip, volume);
-                foreach (var o in _oneShots) yield return (o.clip, volume * o.volumeScale);
+                foreach (var o in _oneShots) yield return (o.clip, volume);
             }
         }
 
@@ -50,12 +50,11 @@ namespace UnityEngine
             if (_playing) _end = Time.unscaledTime + clip.length / Mathf.Abs(pitch);
         }
 
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
-        public void PlayOneShot(AudioClip clip, float volumeScale)
+        public void PlayOneShot(AudioClip clip)
         {
             if (clip == null) { Debug.LogError("PlayOneShot was called with a null AudioClip."); return; }
             if (!isActiveAndEnabled) { Debug.LogWarning("Can not play a disabled audio source"); return; }
-            _oneShots.Add((clip, volumeScale, Time.unscaledTime + clip.length / Mathf.Abs(pitch)));
+            _oneShots.Add((clip, Time.unscaledTime + clip.length / Mathf.Abs(pitch)));
         }
 
         public void Stop() { _playing = false; _oneShots.Clear(); }
