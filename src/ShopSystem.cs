@@ -23,7 +23,7 @@ namespace TheRebirthKnight
         /// Kept separately from ChestSystem's history, so chest drops do not penalise shop cards.
         /// </summary>
         private static readonly Dictionary<string, int> _dropHistory = new();
-        private static readonly CardUpgradeSO[] _randomSlots = new CardUpgradeSO[3];
+        private static readonly CardUpgradeSO[] _randomSlots = new CardUpgradeSO[RandomSlotsCount];
         private static bool _slotsInitialized = false;
 
         // Генерация оффера
@@ -45,8 +45,8 @@ namespace TheRebirthKnight
           RefreshAutoFireSlot(pool, data);
 
           // A copy is returned so callers cannot change the stored slots through the offer.
-          CardUpgradeSO[] randomCopy = new CardUpgradeSO[3];
-          for (int i = 0; i < 3; i++)
+          CardUpgradeSO[] randomCopy = new CardUpgradeSO[RandomSlotsCount];
+          for (int i = 0; i < RandomSlotsCount; i++)
             randomCopy[i] = _randomSlots[i];
 
           ShopOffer offer = new ShopOffer(static1, static2, randomCopy);
@@ -128,7 +128,7 @@ namespace TheRebirthKnight
 
             foreach (CardUpgradeSO card in pool.cards)
               {
-                if (nextSlot >= 3) break;
+                if (nextSlot >= RandomSlotsCount) break;
                 if (card == null || card == autoFireCard) continue;
 
                 _randomSlots[nextSlot] = card;
@@ -162,7 +162,7 @@ namespace TheRebirthKnight
                 if (card == null || card == autoFireCard) continue;
 
                 bool alreadyInSlot = false;
-                for (int i = 1; i < 3; i++)
+                for (int i = 1; i < RandomSlotsCount; i++)
                   if (_randomSlots[i] == card) { alreadyInSlot = true; break; }
 
                 if (!alreadyInSlot) return card;

@@ -143,7 +143,7 @@ namespace TheRebirthKnight
             _castWindupWait = new WaitForSeconds(0.3f);
             _magicBurstDelayWait = new WaitForSeconds(_magicBurstDelay);
             _homingBurstDelayWait = new WaitForSeconds(_homingBurstDelay);
-            _ultaWindupWait = new WaitForSeconds(1.5f);
+            _ultaWindupWait = new WaitForSeconds(_ultaWindup);
             _ultaCooldownWait = new WaitForSeconds(_ultaCooldown);
 
             CacheTargetCollider();
