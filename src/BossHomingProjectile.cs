@@ -134,7 +134,7 @@ namespace TheRebirthKnight
             // Trigger colliders are ignored, so only solid geometry and the player's solid
             // colliders stop the shot.
             if (Physics.SphereCast(_previousPosition, _colliderRadius, dir,
-                out RaycastHit hit, distance + _colliderRadius, (int)_hitLayers, QueryTriggerInteraction.Ignore))
+                out RaycastHit hit, distance + _colliderRadius, _hitLayers, QueryTriggerInteraction.Ignore))
             {
                 // Backs the shot off the surface along the normal so the impact effect sits on it,
                 // not inside.

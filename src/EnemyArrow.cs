@@ -59,7 +59,7 @@ namespace TheRebirthKnight
             // Casts from last frame's position over this frame's step plus the radius, ignoring
             // triggers, so a fast arrow cannot skip past thin colliders.
             if (Physics.SphereCast(_previousPosition, _colliderRadius, dir,
-                out RaycastHit hit, distance + _colliderRadius, (int)_hitLayers, QueryTriggerInteraction.Ignore))
+                out RaycastHit hit, distance + _colliderRadius, _hitLayers, QueryTriggerInteraction.Ignore))
             {
                 // Backs the arrow off the surface along the normal so the impact effect sits on
                 // it.

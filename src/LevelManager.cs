@@ -477,11 +477,9 @@ namespace TheRebirthKnight
 
                 var firstPoint = sp.GetFirstSpawnPoint();
 
-                var capturedSp = sp;  // захватываем в локальную переменную
-
                 sp.SpawnEnemy(prefab, firstPoint, go =>
                 {
-                    RegisterEnemy(go, null, capturedSp);
+                    RegisterEnemy(go, null, sp);
                 });
                 
                 // The point is marked occupied at once, without waiting for the spawn callback, so

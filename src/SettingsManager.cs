@@ -117,9 +117,7 @@ namespace TheRebirthKnight
             for (int i = 0; i < inputController.Controllers.Count; i++)
             {
                 var c = inputController.Controllers[i];
-                var ctrl = c.Input;
-
-                if (ctrl is CinemachineInputAxisController.Reader reader)
+                if (c.Input is CinemachineInputAxisController.Reader reader)
                 {
                     // Axes are matched by substring of their name, so a renamed axis no longer
                     // receives the sensitivity.
