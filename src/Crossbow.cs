@@ -212,11 +212,11 @@ namespace TheRebirthKnight
             NotifyAmmoChanged();
         }
 
-        void PlaySound(AudioClip[] clip)
+        void PlaySound(AudioClip[] clips)
         {
             // An empty clip array plays nothing.
-            if (clip.Length == 0) return;
-            AudioEventBus.RaisePlaySFX(clip[Random.Range(0, clip.Length)], 1f);
+            if (clips.Length == 0) return;
+            AudioEventBus.RaisePlaySFX(clips[Random.Range(0, clips.Length)], 1f);
         }
 
         void NotifyAmmoChanged()

@@ -197,9 +197,9 @@ namespace TheRebirthKnight
         {
             // No armor hides the whole panel, and the early return also keeps the division below
             // from seeing zero.
-            bool has = max > 0;
-            _armorPanel?.SetActive(has);
-            if (!has) return;
+            bool hasArmor = max > 0;
+            _armorPanel?.SetActive(hasArmor);
+            if (!hasArmor) return;
             if (_armorText != null) _armorText.text = $"{Mathf.CeilToInt(current)} / {Mathf.CeilToInt(max)}";
             if (_armorFill != null) _armorFill.DOFillAmount(current / max, 0.3f).SetEase(Ease.OutQuad);
         }

@@ -102,12 +102,12 @@ namespace TheRebirthKnight
 
         private int FindNearestFreeSlot(
             Vector3 enemyPos,
-            Dictionary<EnemyBase, int> dict,
+            Dictionary<EnemyBase, int> slots,
             int maxCount,
             System.Func<int, Vector3> slotToWorld)
         {
             // Rebuilt on every call from the indices currently held in that ring.
-            var taken = new HashSet<int>(dict.Values);
+            var taken = new HashSet<int>(slots.Values);
             int nearest = -1;
             float nearestDist = float.MaxValue;
 

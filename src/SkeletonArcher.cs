@@ -93,8 +93,8 @@ namespace TheRebirthKnight
             // 132.25.
             _retreatThreshold = _preferredRange - _marginRange;
             _retreatThresholdSqr = _retreatThreshold * _retreatThreshold;
-            float atr = _preferredRange + _marginRange;
-            _attackTriggerRangeSqr = atr * atr;
+            float attackTriggerRange = _preferredRange + _marginRange;
+            _attackTriggerRangeSqr = attackTriggerRange * attackTriggerRange;
 
             CacheTargetCollider();
         }

@@ -94,10 +94,10 @@ namespace TheRebirthKnight
             if (_isDashing || _target == null) return; // ← не лезем выше
 
             // This is a squared distance. It is compared only against the _sqr* fields.
-            float distance = (_target.position - transform.position).sqrMagnitude;
+            float sqrDistance = (_target.position - transform.position).sqrMagnitude;
 
             // Близко — уже в AoE, атакуем
-            if (distance <= _sqrAoeRange)
+            if (sqrDistance <= _sqrAoeRange)
             {
                 // Melee range is checked before dash range, so a target that is already close is
                 // never dashed at.
@@ -106,7 +106,7 @@ namespace TheRebirthKnight
             }
 
             // Дэш на дистанции
-            if (_dashReady && distance <= _sqrDashRange && distance > _sqrAoeRange)
+            if (_dashReady && sqrDistance <= _sqrDashRange && sqrDistance > _sqrAoeRange)
             {
                 StartCoroutine(HeavyAttackWithDashRoutine());
                 return;
@@ -135,10 +135,10 @@ namespace TheRebirthKnight
 
             FaceTarget();
 
-            float distance = (_target != null) ? (_target.position - transform.position).sqrMagnitude : float.MaxValue;
+            float sqrDistance = (_target != null) ? (_target.position - transform.position).sqrMagnitude : float.MaxValue;
 
             // Цель убежала слишком далеко — гонимся
-            if (distance > _sqrAoeRange)
+            if (sqrDistance > _sqrAoeRange)
             {
                 _ai.isStopped = false;
                 _ai.destination = _target.position;

@@ -83,7 +83,7 @@ namespace TheRebirthKnight
         {
             if (_isRetreating || _isShielding) return;
 
-            float distance = (_target != null) ? (transform.position - _target.position).sqrMagnitude : float.MaxValue;
+            float sqrDistance = (_target != null) ? (transform.position - _target.position).sqrMagnitude : float.MaxValue;
 
             // The run threshold is twice the attack range. With attackRange 1.5, it runs while
             // more than 3 units away (9 squared).
@@ -92,13 +92,13 @@ namespace TheRebirthKnight
 
             _ai.isStopped = false;
 
-            if (distance > far)
+            if (sqrDistance > far)
                 SetRunSpeed();
             else
                 SetWalkSpeed();
 
             // Слот круга оркестром
-            Vector3 slot = EnemyEventBus.RequestCombatSlot(this, _target.position).Item1;
+            Vector3 slot = EnemyEventBus.RequestCombatSlot(this, _target.position).pos;
             // The destination is the slot position handed out for this enemy, not the player's own
             // position.
             _ai.destination = slot;
@@ -212,9 +212,9 @@ namespace TheRebirthKnight
             // singleton.
             PlayerController player = PlayerController.Instance;
             if (player == null) return;
-            float dist = Vector3.SqrMagnitude(transform.position - player.transform.position);
+            float sqrDistance = Vector3.SqrMagnitude(transform.position - player.transform.position);
             float attackRangeSqr = _stats.attackRange * _stats.attackRange;
-            if (dist <= attackRangeSqr)
+            if (sqrDistance <= attackRangeSqr)
                 player.TakeDamage(_data.damage);
         }
 

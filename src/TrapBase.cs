@@ -101,13 +101,13 @@ namespace TheRebirthKnight
             // The effect is parented to the player so it follows the player and is destroyed with
             // them. Configure runs after Initialize and before Apply, so Apply sees the configured
             // values.
-            var effect = Instantiate(effectPrefab, player.transform);
-            effect.Initialize(player);
+            var instance = Instantiate(effectPrefab, player.transform);
+            instance.Initialize(player);
 
-            configure?.Invoke(effect);
-            effect.Apply();
+            configure?.Invoke(instance);
+            instance.Apply();
 
-            return effect;
+            return instance;
         }
     }
 }

@@ -106,17 +106,17 @@ namespace TheRebirthKnight
             // Не спавним если в этой точке уже есть живой враг
             if (_activeByPoint.ContainsKey(point)) return;
 
-            GameObject obj = LeanPool.Spawn(enemyPrefabFromLevel, point.position, point.rotation);
-            if (obj == null)
+            GameObject newEnemy = LeanPool.Spawn(enemyPrefabFromLevel, point.position, point.rotation);
+            if (newEnemy == null)
             {
                 Debug.LogError("[WaveSpawnPoint] NightPool вернул null");
                 return;
             }
 
-            EnemyBase enemy = obj.GetComponent<EnemyBase>();
+            EnemyBase enemy = newEnemy.GetComponent<EnemyBase>();
             if (enemy == null)
             {
-                Debug.LogError($"[WaveSpawnPoint] нет EnemyBase на {obj.name}");
+                Debug.LogError($"[WaveSpawnPoint] нет EnemyBase на {newEnemy.name}");
                 return;
             }
 
@@ -124,7 +124,7 @@ namespace TheRebirthKnight
             _activeByPoint[point] = enemy;
 
             // Телепорт к точке спавна
-            if (obj.TryGetComponent<IAstarAI>(out var ai))
+            if (newEnemy.TryGetComponent<IAstarAI>(out var ai))
             {
                 // A pooled enemy may keep an earlier AI position; Teleport moves the agent itself
                 // to the point.
@@ -138,7 +138,7 @@ namespace TheRebirthKnight
             if (_patrolPoints != null && _patrolPoints.Length > 0)
                 enemy.Init(_patrolPoints);
 
-            OnEnemySpawned?.Invoke(obj);
+            OnEnemySpawned?.Invoke(newEnemy);
 
             // The handler captures the spawn transform, so a death frees that same slot.
             enemy.OnDeath += () =>
