@@ -25,7 +25,7 @@ namespace TheRebirthKnight
 
         private readonly Dictionary<EnemyBase, float> _enemiesInZone = new Dictionary<EnemyBase, float>();
         private float _timer;
-        private BoxCollider _boxCollider;  // ← храним ссылку, а не gameObject
+        private BoxCollider _boxCollider;
 
         private void Awake()
         {

@@ -127,7 +127,7 @@ namespace TheRebirthKnight
         // Комбо — атаки прерваны если игрок убежал
         private IEnumerator ComboRoutine()
         {
-            // Самая простая версия — используем только Attack, Kick, Slash
+            // Используем только Attack, Kick, Slash
             string[] comboAnims = { AnimAttack, AnimAttack2, AnimAttack3 };
             // The int overload excludes the upper bound, so _comboCount 3 gives either 2 or 3
             // hits.

@@ -109,7 +109,7 @@ namespace TheRebirthKnight
             GameObject newEnemy = LeanPool.Spawn(enemyPrefabFromLevel, point.position, point.rotation);
             if (newEnemy == null)
             {
-                Debug.LogError("[WaveSpawnPoint] NightPool вернул null");
+                Debug.LogError("[WaveSpawnPoint] LeanPool вернул null");
                 return;
             }
 
@@ -158,7 +158,7 @@ namespace TheRebirthKnight
             GameObject newEnemy = LeanPool.Spawn(prefab, point.position, point.rotation);
             if (newEnemy == null)
             {
-                Debug.LogError($"[WaveSpawnPoint] {name}: NightPool вернул null для {prefab.name}");
+                Debug.LogError($"[WaveSpawnPoint] {name}: LeanPool вернул null для {prefab.name}");
                 return;
             }
 

@@ -97,7 +97,7 @@ namespace TheRebirthKnight
 
             if (newEnemy == null)
             {
-                Debug.LogError($"[WaveSpawnZone] {name}: NightPool вернул null для {prefab.name}");
+                Debug.LogError($"[WaveSpawnZone] {name}: LeanPool вернул null для {prefab.name}");
                 return;
             }
 
