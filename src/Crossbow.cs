@@ -1,5 +1,4 @@
 using Lean.Pool;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 namespace TheRebirthKnight

@@ -2,7 +2,6 @@ using DG.Tweening;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.Events;
-using static TheRebirthKnight.TutorialManager;
 
 namespace TheRebirthKnight
 {
